@@ -1,0 +1,23 @@
+using System.IO;
+using SolvaRel.Utility.IO;
+using Microsoft.Xna.Framework.Graphics;
+using System.Runtime.Serialization.Formatters.Binary;
+using Microsoft.Xna.Framework.Audio;
+using SolvaRel.Diagnostics.Logging;
+
+namespace SolvaRel.Assets.Loaders
+{
+    /// <summary>
+    ///   <c>AssetLoader</c> capable of deserializing binary objects.
+    /// </summary>
+    [AssetLoader("bin", "dat")]
+    public class BinaryAssetLoader : AssetLoader
+    {
+        public readonly BinaryFormatter BinaryFormatter = new BinaryFormatter();
+
+        protected override object Load<T>(ref Context<T> context)
+        {
+            return BinaryFormatter.Deserialize(context.Stream);
+        }
+    }
+}

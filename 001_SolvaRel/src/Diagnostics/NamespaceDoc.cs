@@ -1,0 +1,9 @@
+namespace SolvaRel.Diagnostics
+{
+    /// <summary>
+    /// Documentation holder for the diagnostics namespace.
+    /// </summary>
+    internal class NamespaceDoc
+    {
+    }
+}

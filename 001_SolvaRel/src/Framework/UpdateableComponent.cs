@@ -1,0 +1,19 @@
+using Microsoft.Xna.Framework;
+
+namespace SolvaRel.Framework
+{
+	public class UpdateableComponent : Component
+	{
+		public override void Update(GameTime gameTime)
+		{
+		}
+
+		public override bool Updateable
+		{
+			get
+			{
+				return true;
+			}
+		}
+	}
+}

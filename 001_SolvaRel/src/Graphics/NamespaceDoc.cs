@@ -1,0 +1,7 @@
+namespace SolvaRel.Graphics
+{
+    /// <summary>
+    /// This library contains graphics functionality and abstractions.
+    /// </summary>
+    class NamespaceDoc { }
+}

@@ -1,0 +1,7 @@
+namespace SolvaRel
+{
+    /// <summary>
+    /// Namespace documentation holder only.
+    /// </summary>
+    class NamespaceDoc { }
+}

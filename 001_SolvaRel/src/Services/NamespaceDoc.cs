@@ -1,0 +1,7 @@
+namespace SolvaRel.Services
+{
+    /// <summary>
+    /// Namespace documentation holder only.
+    /// </summary>
+    class NamespaceDoc { }
+}

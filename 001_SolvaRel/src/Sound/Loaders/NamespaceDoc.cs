@@ -1,0 +1,7 @@
+namespace SolvaRel.Sound.Loaders
+{
+    /// <summary>
+    /// Namespace documentation holder only.
+    /// </summary>
+    class NamespaceDoc { }
+}

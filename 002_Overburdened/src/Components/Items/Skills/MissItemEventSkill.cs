@@ -1,0 +1,23 @@
+using System.Xml.Serialization;
+
+namespace Overburdened.Components.Items.Skills
+{
+    [XmlRoot("Miss")]
+    public class MissItemEventSkill : ItemEventSkill
+    {
+        /// <seealso cref="ItemEventSkill.TakeEffect" />
+        protected override bool TakeEffect(string name, CreatureComponent affectedCreature, ItemEventContext context)
+        {
+            var battleContext = context as BattleEventContext;
+            // Only a health hit that has not already missed can be turned into a miss, so two such
+            // skills never both report an effect.
+            if (battleContext != null && battleContext.AttributeType == AttributeType.Health && !battleContext.HitMissed)
+            {
+                battleContext.HitMissed = true;
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

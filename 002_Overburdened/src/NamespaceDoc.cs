@@ -1,0 +1,7 @@
+namespace Overburdened
+{
+    /// <summary>
+    /// Holds no members; it only carries the namespace.
+    /// </summary>
+    class NamespaceDoc{}
+}
