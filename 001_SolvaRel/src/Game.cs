@@ -269,7 +269,7 @@ namespace SolvaRel
 			return res;
 		}
 
-		protected override void OnExiting(object sender, EventArgs args)
+		protected override void OnExiting(object sender, ExitingEventArgs args)
 		{
 			// Clear sound for smoother fade out
 			Sound.AudioSystem.RootCategory.Clear();

@@ -9,7 +9,6 @@ using SolvaRel.Assets;
 using SolvaRel.Graphics;
 using SolvaRel.Widgets;
 using SolvaRel.Input;
-using SolvaRel.Controls;
 using SolvaRel.Framework;
 using SolvaRel.Utility.Maths;
 using SolvaRel.Utility;
@@ -18,7 +17,6 @@ using SolvaRel.Services;
 using SolvaRel.Localization;
 using SolvaRel.Tasking;
 using SolvaRel.Collections;
-using SolvaRel.Progression;
 using Steamworks;
 using Overburdened.Components;
 using Overburdened.Components.Items;
@@ -253,7 +251,7 @@ namespace Overburdened
             PrepareCultureInfo(settings);
             CategorySound = new AudioCategory()
             {
-                ParentVolumeUsage = VolumeUsage.Slider
+                ParentVolumeUsage = VolumeUsage.Multiplier
             };
             AudioSystem.RootCategory.SubCategories.Add(
                 "Sound",
@@ -265,14 +263,14 @@ namespace Overburdened
                 "Ambiance",
                 (CategoryAmbiance = new AudioCategory()
             {
-                ParentVolumeUsage = VolumeUsage.Slider
+                ParentVolumeUsage = VolumeUsage.Multiplier
             }));
             settings.Ambiance.Category = CategoryAmbiance;
             AudioSystem.RootCategory.SubCategories.Add(
                 "Music",
                 (CategoryMusic = new AudioCategory
             {
-                ParentVolumeUsage = VolumeUsage.Slider
+                ParentVolumeUsage = VolumeUsage.Multiplier
             }));
             settings.Music.Category = CategoryMusic;
             // Each volume setting is linked to its category, so changing a slider affects that
@@ -402,10 +400,10 @@ namespace Overburdened
             System.Collections.ObjectModel.ReadOnlyCollection<String> fallbackChain = null;
 
             // An empty culture name (the invariant culture) falls back to the culture already
-            // stored in the settings.
+            // stored in the settings, and on a first start to "en".
             if (String.IsNullOrEmpty(currentCultureInfoCode))
             {
-                currentCultureInfoCode = settings.CultureInfoCode;
+                currentCultureInfoCode = settings.CultureInfoCode ?? resultCultureCode;
             }
 
             fallbackChain = CultureInfoExtension.GetFallbackCultureNames(
@@ -456,7 +454,7 @@ namespace Overburdened
             SpriteBatchComponent.DrawableComponent = drawableHierarchy;
 
             OffScreenTargetSprite = new SpriteComponent(
-                OffScreenTargetMain.Wrap(null),
+                OffScreenTargetMain.Wrap<Texture2D>(null),
                 Sprite.FullTexture,
                 new Instance()
                 {
@@ -952,7 +950,7 @@ namespace Overburdened
                 CategorySound);
         }
 
-        protected override void OnExiting(object sender, EventArgs args)
+        protected override void OnExiting(object sender, ExitingEventArgs args)
         {
             base.OnExiting(sender, args);
             // Settings and custom controls are saved before the static references are cleared.

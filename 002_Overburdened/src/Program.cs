@@ -2,9 +2,6 @@ namespace Overburdened {
   using Steamworks;
   using System;
 
-  internal class NamespaceDoc {
-    public NamespaceDoc() { }
-  }
   public static class Program {
     public static readonly AppId_t AppId = new AppId_t(0u);
 

@@ -150,8 +150,8 @@ namespace Overburdened
 		public Settings ()
 		{
 			// Default window mode is the restored mode with fullscreen toggled on.
-			WindowMode = WindowMode.Restored.ToggleFullscreen(true);
-			ScaleMode = ViewportScaleMode.DefaultBorders;
+			WindowMode = WindowMode.Windowed.ToggleFullscreen(true);
+			ScaleMode = ViewportScaleMode.Letterbox;
 			WindowSize = DefaultWindowSize;
 			ScreenShake = true;
 			CustomCultureSet = false;

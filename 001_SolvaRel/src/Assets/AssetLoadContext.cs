@@ -1,4 +1,4 @@
-using SolvaRel.Utility.Throw;
+using static SolvaRel.Utility.Throw;
 using System.IO;
 
 namespace SolvaRel.Assets

@@ -3,11 +3,89 @@
 using SolvaRel.Utility;
 using SolvaRel.Utility.Reflection;
 using System;
+using System.IO;
 
 #endregion Dependencies
 
 namespace SolvaRel.Assets
 {
+    /// <summary>
+    /// Base class of the loaders that create assets from raw data streams. Loaders are found through their
+    /// <see cref="AssetLoaderAttribute"/> and need a public parameterless constructor.
+    /// </summary>
+    public abstract class AssetLoader
+    {
+        private AssetLoaderAttribute attribute;
+
+        /// <summary>
+        /// Holds the data of a single asset load: the opened stream and the context to load shared assets in.
+        /// </summary>
+        /// <typeparam name="T">Target type of the asset.</typeparam>
+        public struct Context<T> where T : class
+        {
+            public readonly string Extension;
+            public readonly Stream Stream;
+            public readonly AssetLoadContext BaseContext;
+
+            /// <summary>
+            /// Initializes a new load context.
+            /// </summary>
+            /// <param name="assetRepository">The repository loading the asset.</param>
+            /// <param name="assetProvider">The provider the asset is loaded for, shared assets are loaded through it.</param>
+            /// <param name="asset">The asset to load the value of.</param>
+            /// <param name="force">Whether the load must be forced.</param>
+            /// <param name="global">Whether the asset is globally loaded.</param>
+            /// <param name="extension">The lowercased extension of the asset, without the dot.</param>
+            /// <param name="stream">The stream of the asset raw data.</param>
+            public Context(AssetRepository assetRepository, AssetProvider assetProvider, Asset<T> asset, bool force, bool global, string extension, Stream stream)
+            {
+                this.Extension = extension;
+                this.Stream = stream;
+
+                // The unprepared name, so shared assets beside it are found relative to the root directory.
+                this.BaseContext = new AssetLoadContext(assetRepository, assetProvider, asset.AssetName, force, global);
+            }
+
+            /// <summary>
+            /// Loads a shared asset, by its name or beside the loaded asset.
+            /// </summary>
+            /// <typeparam name="TShared">The type of shared asset.</typeparam>
+            /// <param name="assetName">The name of the shared asset.</param>
+            /// <returns>The asset wrapping the loaded shared asset.</returns>
+            public Asset<TShared> LoadSharedAsset<TShared>(string assetName)
+                where TShared : class
+            {
+                return BaseContext.LoadSharedAsset<TShared>(assetName);
+            }
+        }
+
+        /// <summary>
+        /// Loads the value of the asset.
+        /// </summary>
+        /// <exception cref="InvalidOperationException">If the loader returned no instance of the target type.</exception>
+        public T LoadAsset<T>(ref Context<T> context) where T : class
+        {
+            var value = Load(ref context) as T;
+
+            Throw.InvalidOperation.If(value == null, string.Format("{0} returned no instance of {1}.", GetType(), typeof(T)));
+
+            return value;
+        }
+
+        /// <summary>
+        /// Creates the value of the asset from the context stream.
+        /// </summary>
+        protected abstract object Load<T>(ref Context<T> context) where T : class;
+
+        /// <summary>
+        /// Gets the attribute of the concrete loader type.
+        /// </summary>
+        public AssetLoaderAttribute Attribute
+        {
+            get { return attribute ?? (attribute = AssetLoaderAttribute.GetAttribute(GetType())); }
+        }
+    }
+
     /// <summary>
     /// Represents an asset loader, that loads assets of given extensions.
     /// </summary>

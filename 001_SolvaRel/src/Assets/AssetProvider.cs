@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using SolvaRel.Utility;
 
 namespace SolvaRel.Assets
@@ -15,6 +17,22 @@ namespace SolvaRel.Assets
         /// means is up to the derived provider.
         /// </summary>
         public abstract Asset<T> Load<T>( string assetName, bool forceReload = false ) where T : class;
+
+        /// <summary>
+        /// Loads like <see cref="Load{T}(string, bool)"/>; with throwIfNotFound false, a missing asset file
+        /// gives null instead of an exception.
+        /// </summary>
+        public Asset<T> Load<T>( string assetName, bool throwIfNotFound, bool forceReload = false ) where T : class
+        {
+            try
+            {
+                return Load<T>(assetName, forceReload);
+            }
+            catch (Exception e) when (!throwIfNotFound && (e is AssetLoadException ? e.InnerException : e) is FileNotFoundException or DirectoryNotFoundException)
+            {
+                return null;
+            }
+        }
 
         public abstract void Unload();
 

@@ -1,4 +1,4 @@
-using SolvaRel.Utility.Throw;
+using static SolvaRel.Utility.Throw;
 using SolvaRel.Utility.Xml;
 using System.Xml;
 using System.Xml.Schema;

@@ -1,4 +1,4 @@
-using SolvaRel.Utility.Throw;
+using static SolvaRel.Utility.Throw;
 using System;
 using System.Collections.Generic;
 using System.IO;

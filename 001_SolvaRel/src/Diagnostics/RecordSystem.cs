@@ -69,7 +69,7 @@ namespace SolvaRel.Diagnostics
         /// Initializes a new instance of the <see cref="RecordSystem" /> class.
         /// </summary>
         public RecordSystem()
-            : this(Game.Instance.Services.GetService<InputSystem>())
+            : this(SolvaRel.Game.Instance.Services.GetService<InputSystem>())
         {
         }
 

@@ -160,7 +160,7 @@ namespace SolvaRel.Framework
 
         protected override Component TraverseChildren<T>(HierarchyTraverseFunction<Component, T> traverseFunction, T argument, int depth)
         {
-            return TraverseChildrenHelper(Components, traverseFunction, argument, depth);
+            return TraverseChildrenHelper<TEnumerable, TComponent, T>(Components, traverseFunction, argument, depth);
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace SolvaRel.Framework
         {
             // Traversal covers every component, including those that are neither updated nor
             // drawn.
-            return TraverseChildrenHelper(components.Values, traverseFunction, argument, depth);
+            return TraverseChildrenHelper<Dictionary<TKey, Component>.ValueCollection, Component, T>(components.Values, traverseFunction, argument, depth);
         }
 
         protected override void Dispose(bool disposing)

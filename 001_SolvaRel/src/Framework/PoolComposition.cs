@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using SolvaRel.Collections;
 using SolvaRel.Utility;
 
 namespace SolvaRel.Framework
@@ -77,7 +78,7 @@ namespace SolvaRel.Framework
             var result = base.TraverseChildren(traverseFunction, argument, depth);
             if (result == null && FindRecycled)
             {
-                result = TraverseChildrenHelper(Components.Recycled, traverseFunction, argument, depth);
+                result = TraverseChildrenHelper<QuickList<TComponent>.Enumerator, TComponent, T>(Components.Recycled, traverseFunction, argument, depth);
             }
             return result;
         }

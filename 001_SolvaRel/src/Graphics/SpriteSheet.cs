@@ -82,6 +82,14 @@ namespace SolvaRel.Graphics
             }
         }
 
+        /// <summary>
+        /// The sprite of the given key in the <see cref="SpriteTable"/>; a missing key throws.
+        /// </summary>
+        public Sprite this[string key]
+        {
+            get { return SpriteTable[key]; }
+        }
+
         private Asset<Texture2D> texture;
         private Dictionary<string, Sprite> spriteTable;
         private Dictionary<string, SpriteAnimation> animationTable;

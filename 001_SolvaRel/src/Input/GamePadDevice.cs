@@ -174,9 +174,9 @@ namespace SolvaRel.Input
         {
             foreach (var stateEvent in deviceEvents.StateEvents)
             {
-                // Only Connection state ids are accepted; any other id throws.
+                // Only Connectivity state ids are accepted; any other id throws.
                 Throw.Argument.If(
-                    (GamePadDeviceState)stateEvent.StateId != GamePadDeviceState.Connection,
+                    (GamePadDeviceState)stateEvent.StateId != GamePadDeviceState.Connectivity,
                     "Invalid GamePadDevice.State enum value",
                     "StateId");
 

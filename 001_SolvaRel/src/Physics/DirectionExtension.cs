@@ -121,7 +121,7 @@ namespace SolvaRel.Physics
         /// Returns null for any offset other than the four unit steps, including (0, 0) and
         /// diagonals.
         /// </summary>
-        public static Direction? FromFourWayCoordinate(Point fourWayCoordinate)
+        public static Direction? FromFourWayCoordinate(this Point fourWayCoordinate)
         {
             var index = CoordinatesFourWay.IndexOf(fourWayCoordinate);
 
@@ -137,7 +137,7 @@ namespace SolvaRel.Physics
         /// <summary>
         /// Returns null for (0, 0) and for offsets outside -1..1.
         /// </summary>
-        public static Direction? FromEightWayCoordinate(Point eightWayCoordinate)
+        public static Direction? FromEightWayCoordinate(this Point eightWayCoordinate)
         {
             var index = CoordinatesEightWay.IndexOf(eightWayCoordinate);
 

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Xna.Framework.Graphics;
 
 namespace SolvaRel.Utility
 {
@@ -12,5 +13,24 @@ namespace SolvaRel.Utility
         Horizontal  = 1,
         Vertical    = 1 << 1,
         Both        = Horizontal | Vertical
+    }
+
+    public static class FlipExtension
+    {
+        /// <summary>
+        /// Returns whether every flag of flags is set.
+        /// </summary>
+        public static bool HasAll(this Flip flip, Flip flags)
+        {
+            return (flip & flags) == flags;
+        }
+
+        /// <summary>
+        /// Horizontal and Vertical have the values of FlipHorizontally and FlipVertically, so the flags carry over as they are.
+        /// </summary>
+        public static SpriteEffects ToSpriteEffects(this Flip flip)
+        {
+            return (SpriteEffects)flip;
+        }
     }
 }

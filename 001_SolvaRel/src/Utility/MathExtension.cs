@@ -16,7 +16,7 @@ namespace SolvaRel.Utility
         /// <summary>
         /// Performs the modulo operation.
         /// </summary>
-        public static int Modulo(int dividend, int divisor)
+        public static int Modulo(this int dividend, int divisor)
         {
             // C# % keeps the sign of the dividend. Adding the divisor gives a result in [0,
             // divisor) for a positive divisor. For example, -7 and 3 give (-1+3)%3 = 2. A divisor
@@ -27,7 +27,7 @@ namespace SolvaRel.Utility
         /// <summary>
         /// Performs the modulo operation.
         /// </summary>
-        public static long Modulo(long dividend, long divisor)
+        public static long Modulo(this long dividend, long divisor)
         {
             // This is the same as the int overload. The addition can overflow when the remainder
             // plus the divisor exceeds the long range.
@@ -82,7 +82,7 @@ namespace SolvaRel.Utility
         /// <summary>
         /// Provides a component-wise addition.
         /// </summary>
-        public static Point Add(Point a, Point b)
+        public static Point Add(this Point a, Point b)
         {
             return new Point(a.X + b.X, a.Y + b.Y);
         }
@@ -90,7 +90,7 @@ namespace SolvaRel.Utility
         /// <summary>
         /// Provides a component-wise subtraction.
         /// </summary>
-        public static Point Sub(Point a, Point b)
+        public static Point Sub(this Point a, Point b)
         {
             return new Point(a.X - b.X, a.Y - b.Y);
         }

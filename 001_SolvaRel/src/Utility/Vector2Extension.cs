@@ -11,12 +11,12 @@ namespace SolvaRel.Utility
         /// <summary>
         /// Returns the unit vector at that angle, measured from +X. For example, 0 gives (1, 0).
         /// </summary>
-        public static Vector2 UnitFromRadian(float radian)
+        public static Vector2 UnitFromRadian(this float radian)
         {
             return new Vector2((float)Math.Cos(radian), (float)Math.Sin(radian));
         }
 
-        public static Vector2 UnitFromDegrees(float degrees)
+        public static Vector2 UnitFromDegrees(this float degrees)
         {
             return UnitFromRadian(MathHelper.ToRadians(degrees));
         }

@@ -11,6 +11,8 @@ using SolvaRel.Input;
 using SolvaRel.Utility;
 using SolvaRel.Utility.Xml;
 
+using Component = SolvaRel.Framework.Component;
+
 namespace SolvaRel.Widgets
 {
 	public partial class CompositeWidget<TWidget, TCollection> : Widget
@@ -20,7 +22,7 @@ namespace SolvaRel.Widgets
 		protected override Widget TraverseChildWidgets<T>(Component.HierarchyTraverseFunction<Widget, T> traverseFunction, T argument, int depth)
 		{
 			// Children are visited in collection order.
-			return TraverseChildWidgetsHelper(widgets, traverseFunction, argument, depth);
+			return TraverseChildWidgetsHelper<TCollection, TWidget, T>(widgets, traverseFunction, argument, depth);
 		}
 
 		// Child traversal events

@@ -11,6 +11,8 @@ using SolvaRel.Physics;
 using SolvaRel.Utility;
 using SolvaRel.Utility.Xml;
 
+using XmlSerializer = SolvaRel.Utility.Xml.XmlSerializer;
+
 namespace SolvaRel.World {
 	public class AutoTileRules {
 		#region Serialization Constants

@@ -252,7 +252,7 @@ namespace Overburdened.Components
 		}
 		
 		/// <summary>
-		/// Gives the four-way direction from the player to the chest, or Direction.Null when they
+		/// Gives the four-way direction from the player to the chest, or Direction.None when they
 		/// are not orthogonally adjacent.
 		/// </summary>
 		private Direction DirectionFromPlayer(PlayerComponent player)
@@ -261,7 +261,7 @@ namespace Overburdened.Components
 			
 			int index = DirectionExtension.CoordinatesFourWay.IndexOf(direction);
 			
-			return index >= 0 ? DirectionExtension.DistinctFourWay[index] : Direction.Null;
+			return index >= 0 ? DirectionExtension.DistinctFourWay[index] : Direction.None;
 		}
 		
 		private void GrantItem(PlayerComponent player)

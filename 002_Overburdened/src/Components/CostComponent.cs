@@ -13,7 +13,7 @@ namespace Overburdened.Components
   /// Shows a coin icon and a price above a shop item, tinting the price by whether the player can
   /// afford it.
   /// </summary>
-  public class CostComponent : GameComponent
+  public class CostComponent : SolvaRel.Framework.GameComponent
   {
     public const string DefaultName = "Cost";
     public const string EntityKey = "Cost";
@@ -39,8 +39,8 @@ namespace Overburdened.Components
     {
       Name = DefaultName;
       Asset<SpriteSheet> spriteSheet = assets.Load<SpriteSheet>(AssetPaths.Graphics.SpritesXml);
-      CostSprite = OptionalComponent.Create(new SpriteComponent(spriteSheet, "Cost", new Instance(Vector2.Zero)));
-      CostText = OptionalComponent.Create(new SpriteTextComponent(assets.Load<SpriteFont>(AssetPaths.Fonts.FontTinyXml), new StringBuilder(), new Instance(Vector2.Zero) { Color = CostNormalColor }));
+      CostSprite = OptionalComponent.Create(new SpriteComponent(spriteSheet, "Cost", new Instance(Vector2.Zero.Wrap())));
+      CostText = OptionalComponent.Create(new SpriteTextComponent(assets.Load<SolvaRel.Graphics.SpriteFont>(AssetPaths.Fonts.FontTinyXml), new StringBuilder(), new Instance(Vector2.Zero.Wrap()) { Color = CostNormalColor }));
     }
 
     public void Activate(int cost, Vector2 worldPosition, PlayerComponent player, int verticalOffset = 3)

@@ -67,7 +67,7 @@ namespace Overburdened.Components
       Dungeon = dungeon;
       Point = point;
       SpriteSheet = assets.Load<SpriteSheet>(AssetPaths.Graphics.SpritesXml);
-      Sprite = new BorderedSpriteComponent(SpriteSheet.Value.Texture, assets.Load<Texture2D>(AssetPaths.Graphics.SpritesBordersPng), SolvaRel.Graphics.Sprite.Empty, new Instance(Point.Position) { Scale = Vector2.One });
+      Sprite = new BorderedSpriteComponent(SpriteSheet.Value.Texture, assets.Load<Texture2D>(AssetPaths.Graphics.SpritesBordersPng), SolvaRel.Graphics.Sprite.Empty, new Instance(Point.Position) { Scale = Vector2.One.Wrap() });
       Flip = new SpriteFlipComponent { Instance = Sprite.Instance };
       Stretch = new SpriteStretchComponent();
       ScaleCombiner = new ScaleCombinerComponent(Sprite.Instance.Scale, Flip, Stretch);

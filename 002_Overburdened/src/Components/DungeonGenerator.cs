@@ -324,7 +324,7 @@ namespace Overburdened.Components
                 this.Dungeon.CreateCorpse(
                     Transform(bossCoordinate),
                     "BossDead",
-                    this.appearanceRng.NextBool(0.5) ? Flip.Horizontally : Flip.None
+                    this.appearanceRng.NextBool(0.5) ? Flip.Horizontal : Flip.None
                 );
             }
         }
@@ -476,10 +476,10 @@ namespace Overburdened.Components
         {
             var point = coordinate.Add(CoordinatePadding);
 
-            if(flip.HasAll(Flip.Vertically))
+            if(flip.HasAll(Flip.Vertical))
                 point.Y = 11 - point.Y; // y
 
-            if(flip.HasAll(Flip.Horizontally))
+            if(flip.HasAll(Flip.Horizontal))
                 point.X = 19 - point.X; // x
 
             return point;

@@ -22,13 +22,13 @@ namespace Overburdened.Components
 
             this.EaseInTimer = new TimerComponent
             {
-                OnComplete = TimerComponent.AutoComplete.Logical,
+                OnComplete = TimerComponent.AutoComplete.Stop,
                 OnFinish = (t) => this.EaseOutTimer.Restart(),
             };
 
             this.EaseOutTimer = new TimerComponent
             {
-                OnComplete = TimerComponent.AutoComplete.Logical,
+                OnComplete = TimerComponent.AutoComplete.Stop,
                 OnFinish = (t) => this.Descriptor = null
             };
         }

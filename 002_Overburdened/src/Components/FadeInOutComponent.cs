@@ -17,9 +17,9 @@ namespace Overburdened.Components {
 
         public FadeInOutComponent(TimeSpan timeAppear, TimeSpan timeVisible, TimeSpan timeDisappear) {
             Name = DefaultName;
-            timerAppear = new TimerComponent(timeAppear, false, OnAppear, TimerComponent.AutoComplete.RestartCompletionInverse);
-            timerVisible = new TimerComponent(timeVisible, false, OnVisibleOver, TimerComponent.AutoComplete.RestartCompletionInverse);
-            timerDisappear = new TimerComponent(timeDisappear, false, OnFinished, TimerComponent.AutoComplete.Finish);
+            timerAppear = new TimerComponent(timeAppear, false, OnAppear, TimerComponent.AutoComplete.Stop);
+            timerVisible = new TimerComponent(timeVisible, false, OnVisibleOver, TimerComponent.AutoComplete.Stop);
+            timerDisappear = new TimerComponent(timeDisappear, false, OnFinished, TimerComponent.AutoComplete.Continue);
             // Starts finished, so IsFinished is true and nothing is shown until Activate is
             // called.
             timerDisappear.Finish();

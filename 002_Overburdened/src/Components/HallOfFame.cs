@@ -5,7 +5,6 @@ using SolvaRel.Assets;
 using SolvaRel.Input;
 using SolvaRel.Framework;
 using SolvaRel.Graphics;
-using SolvaRel.Graphics.Gui;
 using SolvaRel.Utility;
 using SolvaRel.Utility.Xml;
 

@@ -23,7 +23,7 @@ namespace Overburdened.Components {
         private HallucinationComponent(DungeonComponent dungeon) {
             Name = DefaultName;
             NonNullable.Set(ref this.dungeon, dungeon, "dungeon", "");
-            dissolveTimer = new TimerComponent(TimeSpan.FromSeconds(1), false, OnDissolveFinished, TimerComponent.AutoComplete.RestartCompletionInverse);
+            dissolveTimer = new TimerComponent(TimeSpan.FromSeconds(1), false, OnDissolveFinished, TimerComponent.AutoComplete.Stop);
         }
 
         public static HallucinationComponent CreateEntity(AssetProvider assets, DungeonComponent dungeon) {

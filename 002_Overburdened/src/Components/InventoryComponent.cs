@@ -141,7 +141,7 @@ namespace Overburdened.Components
         private readonly HashSet<ItemDescriptor> history = new HashSet<ItemDescriptor>();
         private readonly ItemPickupEventContext itemPickupEventContext = new ItemPickupEventContext();
 
-        public bool Pickup(ItemDescriptor itemDescriptor, EntityBase entity)
+        public bool Pickup(ItemDescriptor itemDescriptor, EntityBase entity = null)
         {
             // A null descriptor throws here.
             ItemType type = itemDescriptor.Type;

@@ -76,7 +76,7 @@ namespace Overburdened.Components
                 if (this.CurrentLoop.SoundWave == soundWave.Value)
                 {
                     // Same sound-wave, but might have fade to low volume
-                    this.CurrentLoop.Play(restart: false, paused: true);
+                    this.CurrentLoop.Play(restart: false, looped: true);
                     return;
                 }
 
@@ -89,9 +89,9 @@ namespace Overburdened.Components
         private void StartLoop(Asset<SoundWave> soundWave)
         {
             this.CurrentLoop = AudioSystem.CreateSoundCue(soundWave, this.category);
-            // Created paused, then faded in by the single ease-in tween. Starting a new loop
+            // Started looping, then faded in by the single ease-in tween. Starting a new loop
             // during a fade-in takes that tween over.
-            this.CurrentLoop.Play(restart: true, paused: true);
+            this.CurrentLoop.Play(restart: true, looped: true);
 
             this.easeIn.Cue = this.CurrentLoop;
             this.easeIn.Restart();
@@ -103,7 +103,7 @@ namespace Overburdened.Components
             // Cleared before the fade starts, so the next StartOrContinueLoop cannot pick up the
             // cue that is fading out.
             this.CurrentLoop = null;
-            oldLoop.Play(restart: false, paused: false);
+            oldLoop.Play(restart: false, looped: false);
 
             SoundCueVolumeTweenComponent ease = this.easeOutPool.Activate();
             ease.Cue = oldLoop;
@@ -127,8 +127,8 @@ namespace Overburdened.Components
         private void DeactivateEase(SoundCueVolumeTweenComponent ease)
         {
             ease.Cue = null;
-            // Passing stopCue false leaves the cue itself running; only the tween stops.
-            ease.Stop(stopCue: false);
+            // Passing finish false leaves the cue itself running; only the tween stops.
+            ease.Stop(finish: false);
         }
 
         private void SuperviseLoop(SoundCue cue)

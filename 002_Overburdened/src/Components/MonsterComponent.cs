@@ -104,11 +104,11 @@ namespace Overburdened.Components
                 Name = EntityName
             };
 
-            entity.AddComponent(EntityKey, this, detachComponent: true);
+            entity.AddComponent(EntityKey, this, autoConfigure: true);
             entity.AddComponent(
                 "Interaction",
                 this.interaction,
-                detachComponent: true);
+                autoConfigure: true);
 
             this.Creature.PrepareEntity(entity);
         }

@@ -8,7 +8,7 @@ using SolvaRel.Utility;
 
 namespace Overburdened.Components
 {
-	public class NotificationComponent : GameComponent, ITriggerable
+	public class NotificationComponent : SolvaRel.Framework.GameComponent, ITriggerable
 	{
 		/// <summary>
 		/// Y offsets are subtracted from the tile corner, so the pop-up starts 4 units below the
@@ -56,9 +56,9 @@ namespace Overburdened.Components
 		{
 			var component = new NotificationComponent();
 			var spriteSheet = assets.Load<SpriteSheet>(AssetPaths.Graphics.WidgetsXml);
-			component.Sprite = OptionalComponent.Create(new SpriteComponent(spriteSheet, "NotificationGold", new Instance(Vector2.Zero)), false);
+			component.Sprite = OptionalComponent.Create(new SpriteComponent(spriteSheet, "NotificationGold", new Instance(Vector2.Zero.Wrap())), false);
 			var spriteFont = assets.Load<SpriteFont>(AssetPaths.Fonts.FontTinyXml);
-			component.Text = OptionalComponent.Create(new SpriteTextComponent(spriteFont, new StringBuilder(), new Instance(Vector2.Zero)), false);
+			component.Text = OptionalComponent.Create(new SpriteTextComponent(spriteFont, new StringBuilder(), new Instance(Vector2.Zero.Wrap())), false);
 			component.PrepareEntity();
 			return component;
 		}

@@ -6,7 +6,7 @@ using SolvaRel.Assets;
 
 namespace Overburdened.Components
 {
-	public class NotificationSystem : GameComponent
+	public class NotificationSystem : SolvaRel.Framework.GameComponent
 	{
 		readonly Pool<NotificationComponent> notifications = new Pool<NotificationComponent>(8);
 		readonly List<NotificationComponent> recycle = new List<NotificationComponent>();

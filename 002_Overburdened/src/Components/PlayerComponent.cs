@@ -517,13 +517,17 @@ namespace Overburdened.Components
 			return OverburdenedGame.AppearanceRng.NextItem(MumblingSounds);
 		}
 
-		public void HandleItemSelection(int level, EntityBase entityBase)
+		/// <summary>
+		/// Returns whether a listener was there to take the selection request.
+		/// </summary>
+		public bool HandleItemSelection(int level, EntityBase entityBase)
 		{
 			var handler = ItemSelectionRequired;
 			if (handler != null)
 			{
 				handler(level, entityBase);
 			}
+			return handler != null;
 		}
 #endregion
 
@@ -698,6 +702,11 @@ namespace Overburdened.Components
 	/// </summary>
 	public class PlayerState : State
 	{
+		/// <summary>
+		/// The effect played on the tile the player phases away from.
+		/// </summary>
+		public const string EffectPhaseThroughWalls = "PhaseThroughWalls";
+
 #region Methods
 
 		/// <summary>

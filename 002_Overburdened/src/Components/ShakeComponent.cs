@@ -27,7 +27,7 @@ namespace Overburdened.Components
 
 			timer.OnFinish = OnFinish;
 			timerFrequency.OnFinish = OnFinishFrequency;
-			timerFrequency.OnComplete = TimerComponent.AutoComplete.RestartOnComplete;
+			timerFrequency.OnComplete = TimerComponent.AutoComplete.Reset;
 		}
 
 		public void Start(ShakeProperties shakeProperties)

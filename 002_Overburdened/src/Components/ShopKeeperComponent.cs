@@ -41,14 +41,14 @@ namespace Overburdened.Components
 			Flip = new SpriteFlipComponent();
 			Stretch = new SpriteStretchComponent();
 
-			InteractSound = assets.Load<SoundWave>(AssetPaths.Sound.Monsters.DeathTenguWav, writeable: false);
+			InteractSound = assets.Load<SoundWave>(AssetPaths.Sound.Monsters.DeathTenguWav, forceReload: false);
 			descriptor = OverburdenedGame.MonsterDatabase.IndexingByName[Key];
 		}
 
 		public static ShopKeeperComponent CreateEntity(AssetProvider assets)
 		{
-			var spritesheetAsset = assets.Load<SpriteSheet>(AssetPaths.Graphics.SpritesXml, writeable: false);
-			var bordersTextureAsset = assets.Load<Texture2D>(AssetPaths.Graphics.SpritesBordersPng, writeable: false);
+			var spritesheetAsset = assets.Load<SpriteSheet>(AssetPaths.Graphics.SpritesXml, forceReload: false);
+			var bordersTextureAsset = assets.Load<Texture2D>(AssetPaths.Graphics.SpritesBordersPng, forceReload: false);
 
 			var interactable = new ShopKeeperComponent(assets);
 			var shopKeeper = InteractionComponent.CreateWorldEntity(Key, interactable.Interact, null, new Point(0, 0), spritesheetAsset, bordersTextureAsset, Key);

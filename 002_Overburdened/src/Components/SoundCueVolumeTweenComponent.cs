@@ -17,7 +17,7 @@ namespace Overburdened.Components
 		public SoundCueVolumeTweenComponent(TimeSpan interval)
 		{
 			timer.Interval = interval;
-			timer.OnComplete = TimerComponent.AutoComplete.DoNothing;
+			timer.OnComplete = TimerComponent.AutoComplete.Stop;
 			timer.OnFinish = OnTimerFinish;
 		}
 

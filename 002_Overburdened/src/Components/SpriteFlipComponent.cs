@@ -33,7 +33,7 @@ namespace Overburdened.Components
 			Scale = new Wrapper<Vector2>(Vector2.One);
 			Flip = Flip.None;
 
-			timer.OnComplete = TimerComponent.AutoComplete.DoNothing;
+			timer.OnComplete = TimerComponent.AutoComplete.Stop;
 			timer.OnFinish = t =>
 			{
 				Flip = TargetFlip;

@@ -31,7 +31,7 @@ namespace Overburdened.Components
 			Name = DefaultName;
 
 			Position = position;
-			timer = new TimerComponent(interval, false, (t) => { Position.Value = startPosition; }, TimerComponent.AutoComplete.DoNothing);
+			timer = new TimerComponent(interval, false, (t) => { Position.Value = startPosition; }, TimerComponent.AutoComplete.Stop);
 		}
 
 		public void Activate(Direction direction)

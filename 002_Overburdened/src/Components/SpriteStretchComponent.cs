@@ -32,7 +32,7 @@ namespace Overburdened.Components
 			Name = DefaultName;
 
 			Scale = new Wrapper<Vector2>();
-			timer = new TimerComponent(TimerComponent.MinInterval, false, (t) => { Scale.Value = startScale; }, TimerComponent.AutoComplete.DoNothing);
+			timer = new TimerComponent(TimerComponent.MinInterval, false, (t) => { Scale.Value = startScale; }, TimerComponent.AutoComplete.Stop);
 		}
 
 		public void Activate(TimeSpan interval, Direction direction, float factorStretch = DefaultFactor, float factorSqueeze = -DefaultFactor)

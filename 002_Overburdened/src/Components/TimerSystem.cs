@@ -24,7 +24,7 @@ namespace Overburdened.Components
             timers = Pool.CreateWithDefaultFactory<TimerComponent>(8);
         }
 
-        public TimerComponent StartTimer(TimeSpan interval, Action<TimerComponent> onFinish, TimerComponent.AutoComplete onComplete = TimerComponent.AutoComplete.None)
+        public TimerComponent StartTimer(TimeSpan interval, Action<TimerComponent> onFinish, TimerComponent.AutoComplete onComplete = TimerComponent.AutoComplete.Continue)
         {
             var timer = timers.Activate();
             timer.Interval = interval;
@@ -38,7 +38,7 @@ namespace Overburdened.Components
         /// Queued timers start at the end of the next Update, after the pool is walked, so none is
         /// started while it is being iterated.
         /// </summary>
-        public void QueueTimer(TimeSpan interval, Action<TimerComponent> onFinish, TimerComponent.AutoComplete onComplete = TimerComponent.AutoComplete.None)
+        public void QueueTimer(TimeSpan interval, Action<TimerComponent> onFinish, TimerComponent.AutoComplete onComplete = TimerComponent.AutoComplete.Continue)
         {
             queuedTimers.Add(new QueuedTimer() { Interval = interval, OnFinish = onFinish, OnComplete = onComplete });
         }

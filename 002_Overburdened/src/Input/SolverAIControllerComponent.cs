@@ -136,7 +136,7 @@ namespace Overburdened.Input {
       // Levels at 40 and above are all recorded as 41; a run ending on a non-normal level counts
       // one lower, so 41 becomes 40 and 7 becomes 6.
       var level = dungeon.Level >= 40 ? 41 : dungeon.Level;
-      if (dungeon.CurrentProfile.LevelType != DungeonProfile.LevelMode.Normal) {
+      if (dungeon.CurrentProfile.LevelType != DungeonType.Normal) {
         level--;
       }
       Append(level);

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework;
 using Overburdened.Widgets;
 using static SolvaRel.Widgets.Common.StatefulWidget;
 using Color = Microsoft.Xna.Framework.Color;
-using Rectangle = SolvaRel.Utility.Rectangle;
 
 namespace Overburdened.Screens
 {
@@ -53,7 +52,7 @@ namespace Overburdened.Screens
 				rootWidget.Add(CreateBackInputWidget());
 			rootWidget.RefreshLayout();
 
-			RootWidget = RootDrawable = rootWidget;
+			RootDrawable = RootWidget = rootWidget;
 		}
 
 		/// <summary>

@@ -5,11 +5,8 @@ using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
 
-using Overburdened.Art;
 using Overburdened.Components;
 using Overburdened.Components.Items;
-using Overburdened.Managers;
-using Overburdened.Systems;
 using Overburdened.Widgets;
 
 using Point = Microsoft.Xna.Framework.Point;
@@ -108,7 +105,7 @@ namespace Overburdened.Screens
 		{
 			var itemWidget = new ItemDescriptionWidget(Assets);
 
-			itemWidget.RefreshDescription(itemDescriptor, null, next: true);
+			itemWidget.RefreshDescription(itemDescriptor, null, showItem: true);
 
 			itemWidget.Padding = Padding.ForTop(31);
 

@@ -2,7 +2,6 @@ using SolvaRel.Input;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
 using Overburdened.Input;
-using Overburdened.Systems;
 using Overburdened.Widgets;
 
 namespace Overburdened.Screens
@@ -44,7 +43,7 @@ namespace Overburdened.Screens
 
 			rootWidget.RefreshLayout();
 
-			RootWidget = RootDrawable = rootWidget;
+			RootDrawable = RootWidget = rootWidget;
 		}
 
 		private Widget CreateResetWidget()

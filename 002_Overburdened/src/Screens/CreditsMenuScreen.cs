@@ -78,7 +78,7 @@ namespace Overburdened.Screens
 			var rootWidget = new ListWidget
 			{
 				AutoRefreshLayout = false,
-				MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.Relative),
+				MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.FillParent),
 				AbsoluteSize = new SolvaRel.Utility.Size(114, 0),
 				Alignment = Alignment.TopCenter,
 				Padding = Padding.ForTop(16),

@@ -5,9 +5,6 @@ namespace Overburdened.Screens
 	using SolvaRel;
 	using SolvaRel.Assets;
 	using SolvaRel.Framework;
-	using SolvaRel.Math;
-	using SolvaRel.Options;
-	using SolvaRel.Reflection;
 	using SolvaRel.Utility;
 	using SolvaRel.Utility.Maths;
 

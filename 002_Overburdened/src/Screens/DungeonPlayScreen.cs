@@ -8,6 +8,7 @@ using SolvaRel.Sound;
 using SolvaRel.Utility;
 using SolvaRel.Utility.Maths;
 using SolvaRel.Widgets;
+using SolvaRel.World;
 using Overburdened.Components;
 using Overburdened.Components.Items;
 using Overburdened.Widgets;
@@ -663,7 +664,7 @@ namespace Overburdened.Screens
             BuzzardLocation = buzzardLocation;
             Buzzard = null;
 
-            InteractionComponent goldenFeather = InteractionComponent.CreateWorldEntity(
+            var goldenFeather = InteractionComponent.CreateWorldEntity(
                 "GoldenFeatherEntity",
                 null,
                 HandleGoldenFeatherPickup,
@@ -673,7 +674,7 @@ namespace Overburdened.Screens
                 "GoldenFeather");
             Dungeon.Entities[BuzzardLocation] = goldenFeather;
 
-            InteractionComponent choice = InteractionComponent.CreateTriggerEntity(
+            var choice = InteractionComponent.CreateTriggerEntity(
                 "RightChoiceEntity",
                 null,
                 HandleRightChoice,

@@ -4,16 +4,11 @@ namespace Overburdened.Screens
 	using SolvaRel;
 	using SolvaRel.Assets;
 	using SolvaRel.Framework;
-	using SolvaRel.Math;
-	using SolvaRel.Options;
-	using SolvaRel.Reflection;
-	using SolvaRel.Screens;
 	using SolvaRel.Sound;
 	using SolvaRel.Utility;
 	using SolvaRel.Utility.Maths;
 	using SolvaRel.Widgets;
 	using SolvaRel.Widgets.Common;
-	using SolvaRel.Widgets.Decorators;
 
 	/// <summary>
 	/// A menu screen for requesting the user to confirm exiting the game.
@@ -49,7 +44,7 @@ namespace Overburdened.Screens
 			root.RefreshLayout();
 			// RootUpdateable is set as well as RootWidget and RootDrawable, so the root also
 			// receives updates.
-			RootWidget = RootDrawable = RootUpdateable = root;
+			RootUpdateable = RootDrawable = RootWidget = root;
 		}
 
 		private bool ExitClose()

@@ -3,7 +3,6 @@ using SolvaRel.Graphics;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using Microsoft.Xna.Framework;
-using Overburdened.Content;
 using Overburdened.Input;
 using System;
 

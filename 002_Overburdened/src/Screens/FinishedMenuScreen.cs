@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Overburdened.Content;
 using Overburdened.Components;
 using SolvaRel.Framework;
 using SolvaRel.Graphics;

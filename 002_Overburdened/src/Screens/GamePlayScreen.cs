@@ -148,8 +148,8 @@ namespace Overburdened.Screens
 			HandlePlayerGoldUnlock();
 			StopUnlocksAllowedTimeFrame();
 
-			Timers.StartTimer(TimeSpan.FromSeconds(1), TimerDeathSpeech, TimerComponent.AutoComplete.OnFinish);
-			Timers.StartTimer(TimeSpan.FromSeconds(5), TimerEnterDeathMenu, TimerComponent.AutoComplete.OnFinish);
+			Timers.StartTimer(TimeSpan.FromSeconds(1), TimerDeathSpeech, TimerComponent.AutoComplete.Stop);
+			Timers.StartTimer(TimeSpan.FromSeconds(5), TimerEnterDeathMenu, TimerComponent.AutoComplete.Stop);
 		}
 
 		private void TimerEnterDeathMenu(TimerComponent t)
@@ -319,7 +319,7 @@ namespace Overburdened.Screens
 		protected void TimerStartSpellCast(TimerComponent t)
 		{
 			this.SpellCastCounter = 0;
-			Timers.QueueTimer(SpellCastStartInterval, TimerSpellRing, TimerComponent.AutoComplete.OnStart);
+			Timers.QueueTimer(SpellCastStartInterval, TimerSpellRing, TimerComponent.AutoComplete.Reset);
 		}
 
 		protected void TimerSpellRing(TimerComponent t)

@@ -8,15 +8,10 @@ namespace Overburdened.Screens
 	using SolvaRel.Assets;
 	using SolvaRel.Framework;
 	using SolvaRel.Graphics;
-	using SolvaRel.Math;
-	using SolvaRel.Options;
-	using SolvaRel.Reflection;
-	using SolvaRel.Screens;
 	using SolvaRel.Utility;
 	using SolvaRel.Utility.Maths;
 	using SolvaRel.Widgets;
 	using SolvaRel.Widgets.Common;
-	using SolvaRel.Widgets.Decorators;
 	using Overburdened.Widgets;
 
 	/// <summary>
@@ -92,7 +87,7 @@ namespace Overburdened.Screens
 			root.Add(BookWidget);
 			root.Add(CreateBackInputWidget(null));
 			root.RefreshLayout();
-			RootWidget = RootDrawable = root;
+			RootDrawable = RootWidget = root;
 		}
 
 		private Widget CreateScreenModeWidget()

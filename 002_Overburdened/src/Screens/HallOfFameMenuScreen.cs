@@ -4,7 +4,6 @@ using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
 using Overburdened.Components;
-using Overburdened.Content;
 using System;
 
 namespace Overburdened.Screens

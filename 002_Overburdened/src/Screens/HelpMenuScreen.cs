@@ -2,14 +2,12 @@
 
 using System;
 
-using CalriVik;
 
 using SolvaRel;
 using SolvaRel.Assets;
 using SolvaRel.Framework;
 using SolvaRel.Graphics;
 using SolvaRel.Input;
-using SolvaRel.StageManager;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
@@ -17,6 +15,7 @@ using SolvaRel.Widgets.Common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
+using SpriteFont = SolvaRel.Graphics.SpriteFont;
 using Microsoft.Xna.Framework.Input;
 
 using Overburdened.Components;

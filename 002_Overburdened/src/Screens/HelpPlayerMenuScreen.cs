@@ -1,4 +1,3 @@
-using Overburdened.Assets;
 using Overburdened.Components;
 using Overburdened.Widgets;
 using SolvaRel.Assets;
@@ -10,6 +9,7 @@ using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
 using System.Collections.ObjectModel;
 using Microsoft.Xna.Framework.Graphics;
+using SpriteFont = SolvaRel.Graphics.SpriteFont;
 
 namespace Overburdened.Screens
 {
@@ -23,7 +23,7 @@ namespace Overburdened.Screens
 		/// Both key lists are indexed by the integer value of AttributeType, so they must stay in
 		/// step with the enum's order and count.
 		/// </summary>
-		private static readonly ReadOnlyCollection<string> attributeHelpKeys = Enum<AttributeType>.GetNames("HelpAttribute");
+		private static readonly ReadOnlyCollection<string> attributeHelpKeys = Enum<AttributeType>.GetNames("HelpAttribute", "");
 		private static readonly ReadOnlyCollection<string> attributeHelpDetailKeys = Enum<AttributeType>.GetNames("HelpAttribute", "Detailed");
 		/// <summary>
 		/// Indexed by item power level, so level 0 maps to "Tragic" and level 3 to "Epic"; a level
@@ -87,7 +87,7 @@ namespace Overburdened.Screens
 			var tooltipWidget = new ListWidget
 			{
 				AutoRefreshLayout = false,
-				MeasureTypes = new MeasureTypes(MeasureType.Static, MeasureType.WrapContent),
+				MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
 				AbsoluteSize = new Size(114, 0),
 				Alignment = Alignment.Center,
 				Padding = Padding.ForTop(8),
@@ -145,7 +145,7 @@ namespace Overburdened.Screens
 			return new ListWidget
 			{
 				AutoRefreshLayout = false,
-				MeasureTypes = new MeasureTypes(MeasureType.Static, MeasureType.WrapContent),
+				MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
 				AbsoluteSize = new Size(scale, 0),
 				Alignment = Alignment.TopCenter,
 				Padding = Padding.ForVertical(-4, -3),
@@ -269,7 +269,7 @@ namespace Overburdened.Screens
 			var tooltipWidget = new ListWidget
 			{
 				AutoRefreshLayout = false,
-				MeasureTypes = new MeasureTypes(MeasureType.Static, MeasureType.WrapContent),
+				MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
 				AbsoluteSize = new Size(114, 0),
 				Alignment = Alignment.Center,
 				Padding = Padding.ForBottomLeft(8, 4),
@@ -337,7 +337,7 @@ namespace Overburdened.Screens
 			var tooltipWidget = new ListWidget
 			{
 				AutoRefreshLayout = false,
-				MeasureTypes = new MeasureTypes(MeasureType.Static, MeasureType.WrapContent),
+				MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
 				AbsoluteSize = new Size(114, 0),
 				Alignment = Alignment.Center,
 				Padding = Padding.ForTopLeft(12, 4),

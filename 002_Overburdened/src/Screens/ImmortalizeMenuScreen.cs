@@ -8,7 +8,6 @@ using SolvaRel.Widgets.Common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
-using Overburdened.Content;
 using Overburdened.Input;
 using System;
 using System.Text;

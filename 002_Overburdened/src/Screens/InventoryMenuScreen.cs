@@ -98,7 +98,7 @@ namespace Overburdened.Screens
       //Initialize the item description widget
       ItemDescriptionWidget = new ItemDescriptionWidget(Assets)
       {
-        Padding = Padding.ForTop(Assets.Load<SpriteSheet>(AssetPaths.Graphics.WidgetsXml, false)["StripeBouncing"].SizeInPixels.Height + 4),
+        Padding = Padding.ForTop(Assets.Load<SpriteSheet>(AssetPaths.Graphics.WidgetsXml, false).Value["StripeBouncing"].SizeInPixels.Height + 4),
       };
       // Hooked before focus is requested below, so the first focus change already refreshes the
       // description.

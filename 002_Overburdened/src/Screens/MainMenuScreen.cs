@@ -97,7 +97,7 @@ namespace Overburdened.Screens
             frameWidget.RefreshLayout();
 
             // One frame widget serves as the layout root, the draw root and the update root.
-            RootWidget = RootDrawable = RootUpdateable = frameWidget;
+            RootUpdateable = RootDrawable = RootWidget = frameWidget;
         }
 
         #endregion

@@ -112,7 +112,7 @@ namespace Overburdened.Screens
             // If no instance is given, the title is drawn at double scale.
             instance = instance ?? new Instance
             {
-                Scale = new Vector2(2),
+                Scale = new Vector2(2).Wrap(),
             };
             return new SpriteWidget(new SpriteComponent(titleSpriteSheetAsset, "Text", instance))
             {
@@ -159,7 +159,8 @@ namespace Overburdened.Screens
         /// Creates a menu-specific widget with a header.
         /// </summary>
         /// <param name="key">The text key.</param>
-        protected void CreateBookHeaderWidget(string key)
+        /// <returns>The header widget.</returns>
+        protected TextWidget CreateBookHeaderWidget(string key)
         {
             // Header widget.
             TextWidget headerWidget = CreateMenuTextWidget(key);
@@ -168,6 +169,7 @@ namespace Overburdened.Screens
             headerWidget.Padding = Padding.ForTop(ScrollBarSize);
             // This requires that OnEnter has already created BookWidget.
             BookWidget.PageA.Add(headerWidget);
+            return headerWidget;
         }
 
         /// <summary>

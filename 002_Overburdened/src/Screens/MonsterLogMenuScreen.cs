@@ -43,7 +43,7 @@ namespace Overburdened.Screens
             frameWidget.Add(CreateBackInputWidget());
             frameWidget.RefreshLayout();
 
-            RootWidget = RootDrawable = RootUpdateable = frameWidget;
+            RootUpdateable = RootDrawable = RootWidget = frameWidget;
         }
 
         #endregion

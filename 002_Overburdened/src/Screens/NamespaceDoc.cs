@@ -1,6 +1,4 @@
 using SolvaRel;
-using SolvaRel.Catalogs;
-using SolvaRel.Data;
 using SolvaRel.Framework;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;

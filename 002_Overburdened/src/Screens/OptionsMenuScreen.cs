@@ -72,7 +72,7 @@ namespace Overburdened.Screens
             frameWidget.RefreshLayout();
 
             // RootUpdateable is not set here, unlike the other menu screens.
-            RootWidget = RootDrawable = frameWidget;
+            RootDrawable = RootWidget = frameWidget;
         }
 
         #endregion

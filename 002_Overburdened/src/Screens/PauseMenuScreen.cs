@@ -7,7 +7,6 @@ using SolvaRel.Input;
 using SolvaRel.Services;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
-using SolvaRel.Widgets.Layout;
 using Overburdened.Components;
 
 namespace Overburdened.Screens

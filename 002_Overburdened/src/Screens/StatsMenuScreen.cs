@@ -5,7 +5,6 @@ using SolvaRel.Framework;
 using SolvaRel.Graphics;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
-using SolvaRel.Widgets.Animation;
 using SolvaRel.Widgets.Common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -18,7 +17,7 @@ namespace Overburdened.Screens {
 		InventoryComponent Inventory { get; set; }
 		PickupDatabase PickupDatabase { get; set; }
 
-		private static readonly ReadOnlyCollection<string> attributeHelpKeys = Enum<AttributeType>.GetNames("HelpAttribute");
+		private static readonly ReadOnlyCollection<string> attributeHelpKeys = Enum<AttributeType>.GetNames("HelpAttribute", "");
 
 		/// <summary>
 		/// Statistics must be set before the screen is entered; it is read here and by every
@@ -84,7 +83,7 @@ namespace Overburdened.Screens {
 	    private Widget CreateAttributesTooltipWidget() {
 			ListWidget attributesList = new ListWidget() {
                 AutoRefreshLayout = false,
-                MeasureTypes = new MeasureTypes(MeasureType.FixedSpecified, MeasureType.WrapContent),
+                MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
                 AbsoluteSize = new Size(114, 0),
                 Alignment = Alignment.Center,
                 Padding = Padding.ForBottom(4),
@@ -98,7 +97,7 @@ namespace Overburdened.Screens {
 
 		private Widget CreateAttributeTooltipEntryWidget(AttributeType attributeType) {
 			ListWidget attributeList = CreateTooltipEntryListWidget();
-			attributeList.MeasureTypes = new MeasureTypes(MeasureType.FitContent, MeasureType.WrapContent);
+			attributeList.MeasureTypes = new MeasureTypes(MeasureType.WrapContent, MeasureType.WrapContent);
 
 			Asset<SpriteSheet> spritesAsset = Assets.Load<SpriteSheet>(AssetPaths.Graphics.WidgetsXml, false);
 			// Casting the enum to int indexes IconSpriteKeys directly, so that array must follow
@@ -130,7 +129,7 @@ namespace Overburdened.Screens {
 	    private Widget CreateGeneralTooltipWidget() {
 			ListWidget generalList = new ListWidget() {
                 AutoRefreshLayout = false,
-                MeasureTypes = new MeasureTypes(MeasureType.FixedSpecified, MeasureType.WrapContent),
+                MeasureTypes = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
                 AbsoluteSize = new Size(114, 0),
                 Alignment = Alignment.Center,
                 Padding = Padding.ForBottom(4),
@@ -148,7 +147,7 @@ namespace Overburdened.Screens {
 
 		private Widget CreateGeneralTooltipEntryWidget(string spriteKey, string labelKey, Color borderColor, int value) {
 			ListWidget attributeList = CreateTooltipEntryListWidget();
-			attributeList.MeasureTypes = new MeasureTypes(MeasureType.FitContent, MeasureType.WrapContent);
+			attributeList.MeasureTypes = new MeasureTypes(MeasureType.WrapContent, MeasureType.WrapContent);
 
 			Asset<SpriteSheet> spritesAsset = Assets.Load<SpriteSheet>(AssetPaths.Graphics.SpritesXml, false);
 			Asset<Texture2D> bordersAsset = Assets.Load<Texture2D>(AssetPaths.Graphics.SpritesBordersPng, false);

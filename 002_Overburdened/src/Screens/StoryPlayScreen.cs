@@ -5,13 +5,10 @@ using SolvaRel.Assets;
 using SolvaRel.Diagnostics;
 using SolvaRel.Input;
 using SolvaRel.Sound;
-using SolvaRel.Tiled;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
-using SolvaRel.Widgets.Layout;
 using SolvaRel.World;
-using Overburdened.Entities;
 
 namespace Overburdened.Screens
 {

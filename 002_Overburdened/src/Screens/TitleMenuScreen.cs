@@ -4,13 +4,12 @@ using SolvaRel;
 using SolvaRel.Assets;
 using SolvaRel.Diagnostics;
 using SolvaRel.Graphics;
-using SolvaRel.Graphics.Animation;
 using SolvaRel.Input;
 using SolvaRel.Sound;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
-using SolvaRel.Widgets.Layout;
+using Game = SolvaRel.Game;
 
 namespace Overburdened.Screens
 {
@@ -40,8 +39,9 @@ namespace Overburdened.Screens
 			FadeOutTimer = new TimerComponent(TimeSpan.FromSeconds(1.0), false, t => Back());
 
 			Asset<SpriteSheet> spriteSheet = Assets.Load<SpriteSheet>(AssetPaths.Graphics.TitleXml);
-			// Frame and art share one Instance, so changing its colour fades the whole screen.
-			Instance = new Instance { Scale = new Vector2(Game.DefaultScale) };
+			// Frame and art share one Instance, so changing its colour fades the whole screen. It
+			// is drawn at double scale, as menu titles are.
+			Instance = new Instance { Scale = new Vector2(2).Wrap() };
 			CompositeWidget frameWidget = CreateTitledFrameWidget(Instance, Instance);
 
 			SpriteWidget nameWidget = new SpriteWidget(new SpriteComponent(spriteSheet, "Art", Instance))

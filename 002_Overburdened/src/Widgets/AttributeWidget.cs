@@ -17,7 +17,7 @@ namespace Overburdened.Widgets
         /// Indexed by the attribute's integer value, so the enum's names must map one to one onto
         /// "Icon"-suffixed sprite keys in declaration order.
         /// </summary>
-        public static readonly ReadOnlyCollection<string> IconSpriteKeys = Enum<AttributeType>.GetNames("Icon");
+        public static readonly ReadOnlyCollection<string> IconSpriteKeys = Enum<AttributeType>.GetNames("Icon", "");
 
         public static readonly Color ColorNormal = Color.White;
         public static readonly Color ColorBonus = OverburdenedGame.Colors.Value["AttributeBonus"];

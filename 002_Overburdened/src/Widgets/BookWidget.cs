@@ -36,7 +36,7 @@ namespace Overburdened.Widgets
 
             var spriteSheet = assets.Load<SpriteSheet>(AssetPaths.Graphics.WidgetsXml);
             var spriteA = new SpriteComponent(spriteSheet, SpriteKey);
-            var spriteB = new SpriteComponent(spriteSheet, SpriteKey, new Instance { Flip = Flip.Horizontally });
+            var spriteB = new SpriteComponent(spriteSheet, SpriteKey, new Instance { Flip = Flip.Horizontal });
 
             Add(CreatePageWidget("PageAWidget", spriteA));
             Add(CreatePageWidget("PageBWidget", spriteB));

@@ -66,7 +66,7 @@ namespace Overburdened.Widgets
             // The Inventory action keeps its gamepad buttons on one line; all other actions put
             // each button on its own line.
             var separator = (action == "Inventory") ? ", " : ",\n";
-            ButtonsWidget = CreateCenteredControlsWidget(CollectLocalizedControlStrings(Devices.Gamepad, separator));
+            ButtonsWidget = CreateCenteredControlsWidget(CollectLocalizedControlStrings(Devices.GamePad, separator));
             ButtonsWidget.Padding = Padding.ForTop(PaddingButtonsTop);
 
             ControlWidget = CreateCenteredControlsWidget(CollectLocalizedCustomControlString());
@@ -144,7 +144,7 @@ namespace Overburdened.Widgets
             {
                 // A Control can be cast to the device's enum because its Device was checked first.
                 case Devices.Keyboard: return Enum<Keys>.GetName((Keys)control);
-                case Devices.Gamepad: return Enum<Buttons>.GetName((Buttons)control);
+                case Devices.GamePad: return Enum<Buttons>.GetName((Buttons)control);
                 default: return "";
             }
         }
@@ -351,7 +351,7 @@ namespace Overburdened.Widgets
                 case Devices.Keyboard:
                     Add(KeyboardWidget);
                     break;
-                case Devices.Gamepad:
+                case Devices.GamePad:
                     Add(GamepadWidget);
                     break;
             }

@@ -53,7 +53,7 @@ namespace Overburdened.Widgets
 			Health.MaxHealthChanged += MaxHealthChanged;
 
 			// One-second timer that starts stopped; it only runs when a health change restarts it.
-			healthChangeTimer = new TimerComponent(healthChangeInterval, false, OnHealthChangeFinished, TimerComponent.AutoComplete.OnCompleteCallback);
+			healthChangeTimer = new TimerComponent(healthChangeInterval, false, OnHealthChangeFinished, TimerComponent.AutoComplete.Stop);
 		}
 
 		Widget InitializeHealthBarFrameWidget(AssetProvider assets)

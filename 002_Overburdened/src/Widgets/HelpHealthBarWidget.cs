@@ -40,9 +40,9 @@ namespace Overburdened.Widgets
 
 			Add(healthBarWidget);
 
-			timerDamage = new TimerComponent(TimeSpan.FromSeconds(0.75), true, OnDamageFinished, TimerComponent.AutoComplete.OnRoundEndCallback);
-			timerHeal = new TimerComponent(TimeSpan.FromSeconds(1.5), false, OnHealFinished, TimerComponent.AutoComplete.OnRoundEndCallback);
-			timerRestart = new TimerComponent(TimeSpan.FromSeconds(3.0), false, OnRestartFinished, TimerComponent.AutoComplete.OnRoundEndCallback);
+			timerDamage = new TimerComponent(TimeSpan.FromSeconds(0.75), true, OnDamageFinished, TimerComponent.AutoComplete.Continue);
+			timerHeal = new TimerComponent(TimeSpan.FromSeconds(1.5), false, OnHealFinished, TimerComponent.AutoComplete.Continue);
+			timerRestart = new TimerComponent(TimeSpan.FromSeconds(3.0), false, OnRestartFinished, TimerComponent.AutoComplete.Continue);
 
 			DamageCounter = DamageTurns;
 		}

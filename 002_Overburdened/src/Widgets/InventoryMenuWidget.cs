@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SolvaRel.Assets;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using Microsoft.Xna.Framework;

@@ -10,7 +10,6 @@ using SolvaRel.Widgets.Common;
 using Microsoft.Xna.Framework;
 using Overburdened.Components;
 using Overburdened.Components.Items;
-using Overburdened.Graphics;
 using Overburdened.Screens;
 using Attribute = Overburdened.Components.Attribute;
 

@@ -7,12 +7,9 @@ using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Overburdened.Graphics;
 using Overburdened.Components.Items;
-using Overburdened.Components.Rpg;
 using System.Collections.Generic;
 using SolvaRel.Services;
-using SolvaRel.Storages;
 
 namespace Overburdened.Widgets
 {

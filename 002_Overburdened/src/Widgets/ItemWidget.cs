@@ -75,7 +75,7 @@ namespace Overburdened.Widgets
             GraphicSprite     = BorderedSprite = new BorderedSpriteComponent(SpriteSheet.Value.Texture, slotSpriteSheet, Sprite.Empty, new Instance { Scale = new Wrapper<Vector2>(Vector2.One) });
             // The 0.3 s pop-in keeps its last frame when done; OnPickupTimerFinished then pins the
             // scale to exactly one.
-            pickupTimer       = new TimerComponent(TimeSpan.FromSeconds(0.3), false, OnPickupTimerFinished, TimerComponent.AutoComplete.KeepLastFrame);
+            pickupTimer       = new TimerComponent(TimeSpan.FromSeconds(0.3), false, OnPickupTimerFinished, TimerComponent.AutoComplete.Pause);
             Creature = creature;
             if (creature != null)
             {

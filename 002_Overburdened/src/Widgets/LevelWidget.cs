@@ -5,6 +5,7 @@ using SolvaRel.Graphics;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
+using Overburdened.Components;
 
 namespace Overburdened.Widgets
 {

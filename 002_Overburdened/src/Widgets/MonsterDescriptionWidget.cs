@@ -7,6 +7,7 @@ using SolvaRel.Graphics;
 using SolvaRel.Utility;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
+using Attribute = Overburdened.Components.Attribute;
 
 namespace Overburdened.Widgets
 {

@@ -28,7 +28,7 @@ namespace Overburdened.Widgets
 		public FadeInOutComponent FadeInOut { get; private set; }
 		private FallbackStringTable SpeechTable { get; set; }
 
-		public SpeechBubbleWidget(AssetProvider assets, PlayerComponent player)
+		public SpeechBubbleWidget(AssetProvider assets, PlayerComponent player = null)
 		{
 			this.Name = SpeechBubbleWidget.DefaultName;
 			this.AutoRefreshLayout = false;
@@ -59,9 +59,9 @@ namespace Overburdened.Widgets
 			this.ContainerWidget.Add(this.NameWidget);
 
 			this.FadeInOut = new FadeInOutComponent(
-				appearInterval: SpeechBubbleWidget.DefaultAppearInterval,
-				visibleInterval: SpeechBubbleWidget.DefaultVisibleInterval,
-				disappearInterval: SpeechBubbleWidget.DefaultDisappearInterval)
+				timeAppear: SpeechBubbleWidget.DefaultAppearInterval,
+				timeVisible: SpeechBubbleWidget.DefaultVisibleInterval,
+				timeDisappear: SpeechBubbleWidget.DefaultDisappearInterval)
 			{
 				Player = player,
 			};

@@ -44,8 +44,8 @@ namespace Overburdened.Widgets
 
 			// The fade timer starts stopped and the visible timer starts running, so each sprite
 			// is held for 1.75 s, then crossfades over 1 s.
-			timerFade = new TimerComponent(TimeSpan.FromSeconds(1), false, OnFadeFinished, TimerComponent.AutoComplete.Repeat);
-			timerVisible = new TimerComponent(TimeSpan.FromSeconds(1.75), true, OnVisibleFinished, TimerComponent.AutoComplete.Repeat);
+			timerFade = new TimerComponent(TimeSpan.FromSeconds(1), false, OnFadeFinished, TimerComponent.AutoComplete.Stop);
+			timerVisible = new TimerComponent(TimeSpan.FromSeconds(1.75), true, OnVisibleFinished, TimerComponent.AutoComplete.Stop);
 
 			CurrentSpriteIndex = 0;
 		}

@@ -51,7 +51,7 @@ namespace Overburdened.Widgets
 			TextComponent = new ConstrainedSpriteTextComponent(OverburdenedGame.TitleFont, OverburdenedGame.LogicalResolution.Width, new Instance { Color = Color.Transparent });
 			TextWidget = new TextWidget(TextComponent) { AutoRefreshLayout = false, MeasureTypes = MeasureTypes.WrapContent, Alignment = Alignment.Center };
 
-			textFadeInStartTimer = new TimerComponent(TimeSpan.FromSeconds(0.5), false, OnTextFadeInStartTimerFinihsed, TimerComponent.AutoComplete.Repeat);
+			textFadeInStartTimer = new TimerComponent(TimeSpan.FromSeconds(0.5), false, OnTextFadeInStartTimerFinihsed, TimerComponent.AutoComplete.Stop);
 			textFadeInTimer = new TimerComponent(TimeSpan.FromSeconds(2), false);
 			textFadeInTimer.OnFinish = OnTextFadeInTimerFinihsed;
 			textVisibleTimer = new TimerComponent(TimeSpan.FromSeconds(1), false);

@@ -22,7 +22,7 @@ namespace Overburdened.Widgets
 		{
 			Name = DefaultName;
 			Alignment = Alignment.CenterRight;
-			valueChangeTimer = new TimerComponent( TimeSpan.FromSeconds( 0.25 ), false, OnValueChangeFinished, TimerComponent.AutoComplete.Both );
+			valueChangeTimer = new TimerComponent( TimeSpan.FromSeconds( 0.25 ), false, OnValueChangeFinished, TimerComponent.AutoComplete.Stop );
 		}
 
 		private static SpriteTextComponent InitializeText(Asset<SpriteFont> font)

@@ -1,9 +1,7 @@
 using System.IO;
-using SolvaRel.Utility.IO;
 using Microsoft.Xna.Framework.Graphics;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Xna.Framework.Audio;
-using SolvaRel.Diagnostics.Logging;
 
 namespace SolvaRel.Assets.Loaders
 {

@@ -66,6 +66,7 @@ namespace SolvaRel.Diagnostics.Events
         /// <summary>
         /// A generator's state is fully given by its seed and how many values it has produced.
         /// </summary>
+        [Serializable]
         public struct GeneratorState
         {
             #region Instantiation

@@ -13,9 +13,9 @@ namespace SolvaRel.Sound.Loaders
     [At("ogg", Allowed = new[] { typeof(SoundWave), typeof(SoundEffect) })]
     public class VorbisWaveAssetLoader : AssetLoader
     {
-        // False by default: the streaming builder reads from the asset stream instead of a memory
-        // copy.
-        public bool CopyStreamToMemory;
+        // True by default: the asset stream is closed once the loader returns, so the streaming
+        // builder keeps a memory copy to read from.
+        public bool CopyStreamToMemory = true;
         public bool StreamSoundWave = true;
         public TimeSpan StreamSampleSize = VorbisStream.DefaultSampleSize;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using System.Xml.Schema;
-using SolvaRel.Utility.Throw;
+using static SolvaRel.Utility.Throw;
 
 namespace SolvaRel.Utility.Xml
 {

@@ -20,7 +20,7 @@ namespace SolvaRel.Utility.Xml
         /// The reader shares one static settings instance, so changing its flags affects every
         /// reader created afterwards.
         /// </summary>
-        public static XmlReader CreateIgnoreCommentsAndWhitespace(Stream stream)
+        public static XmlReader CreateIgnoreCommentsAndWhitespace(this Stream stream)
         {
             return XmlReader.Create(stream, IgnoreCommentsAndWhitespaceSettings);
         }

@@ -1,7 +1,7 @@
 namespace SolvaRel.Widgets.Common
 {
 	using System.Xml.Serialization;
-	using Framework.Component;
+	using static Framework.Component;
 	using Graphics;
 	using Input;
 	using Microsoft.Xna.Framework;

@@ -1,6 +1,6 @@
 namespace SolvaRel.Widgets.Common
 {
-	using Framework.Component;
+	using static Framework.Component;
 	using Graphics;
 	using Input;
 	using Microsoft.Xna.Framework;

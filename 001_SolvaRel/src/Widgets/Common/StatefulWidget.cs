@@ -3,7 +3,7 @@ namespace SolvaRel.Widgets.Common
 	using System;
 	using System.ComponentModel;
 	using System.Xml.Serialization;
-	using Framework.Component;
+	using static Framework.Component;
 	using Graphics;
 	using Input;
 	using Microsoft.Xna.Framework;
@@ -255,7 +255,8 @@ namespace SolvaRel.Widgets.Common
 			Hovered = 0x02, // 0000 0010
 			Pressed = 0x04, // 0000 0100
 			Toggled = 0x08, // 0000 1000
-			Focused = 0x10  // 0001 0000
+			Focused = 0x10, // 0001 0000
+			Disabled = 0x20 // 0010 0000
 		}
 		
 		private static void ConcatStateId(ref StateIds stateIds, bool isSet, StateIds value)
@@ -394,9 +395,10 @@ namespace SolvaRel.Widgets.Common
 				ConcatStateId(ref state, this.IsHovered, StateIds.Hovered);
 				ConcatStateId(ref state, this.IsPressed, StateIds.Pressed);
 				ConcatStateId(ref state, this.IsToggled, StateIds.Toggled);
-				// Built fresh on each read from the five flags; there is no stored copy to keep in
+				// Built fresh on each read from the flags; there is no stored copy to keep in
 				// sync.
 				ConcatStateId(ref state, this.IsFocused, StateIds.Focused);
+				ConcatStateId(ref state, !this.IsEnabled, StateIds.Disabled);
 				return state;
 			}
 		}

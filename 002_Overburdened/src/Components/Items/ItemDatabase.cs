@@ -40,7 +40,7 @@ namespace Overburdened.Components.Items
         /// <summary>
         /// The dictionary of <see cref="ItemDescriptor"/>s, indexed for easy access to an ordered list of all items of a specific power level.
         /// </summary>
-        public ReadOnlyDictionary<int, ReadOnlyCollection<ItemDescriptor>> IndexingByLevel { get; private set; }
+        public SolvaRel.Collections.ReadOnlyDictionary<int, ReadOnlyCollection<ItemDescriptor>> IndexingByLevel { get; private set; }
 
         #endregion
 
@@ -115,7 +115,7 @@ namespace Overburdened.Components.Items
             return indexing.AsReadOnly();
         }
 
-        private ReadOnlyDictionary<int, ReadOnlyCollection<ItemDescriptor>> InitializeIndexingByLevel()
+        private SolvaRel.Collections.ReadOnlyDictionary<int, ReadOnlyCollection<ItemDescriptor>> InitializeIndexingByLevel()
         {
             // Keys are only the levels that actually occur, so looking up a level with no items
             // throws.

@@ -25,8 +25,8 @@ namespace Overburdened.Components.States
 		private static readonly TimeSpan CappedMovementTime = TimeSpan.FromSeconds(PlayerComponent.MovementTime.TotalSeconds * HitMovementCap * 1.5);
 		private static readonly TimeSpan StretchTime = TimeSpan.FromSeconds(CappedMovementTime.TotalSeconds * 2.0);
 
-		private readonly TimerComponent timerHit = new TimerComponent(CappedMovementTime, false, null, TimerComponent.AutoComplete.DoNothing);
-		private readonly TimerComponent timerRecover = new TimerComponent(CappedMovementTime, false, null, TimerComponent.AutoComplete.DoNothing);
+		private readonly TimerComponent timerHit = new TimerComponent(CappedMovementTime, false, null, TimerComponent.AutoComplete.Stop);
+		private readonly TimerComponent timerRecover = new TimerComponent(CappedMovementTime, false, null, TimerComponent.AutoComplete.Stop);
 
 		private Vector2 currentPosition;
 		private Direction direction;

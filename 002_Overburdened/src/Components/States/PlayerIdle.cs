@@ -21,7 +21,7 @@ namespace Overburdened.Components.States
         /// Runs for three quarters of one move step, so a held key into a wall must stay pressed
         /// that long before a bump is registered.
         /// </summary>
-        private readonly TimerComponent firstHitWallTimer = new TimerComponent(TimeSpan.FromSeconds(PlayerComponent.MovementTime.TotalSeconds * 3.0 / 4.0), false, null, TimerComponent.AutoComplete.None);
+        private readonly TimerComponent firstHitWallTimer = new TimerComponent(TimeSpan.FromSeconds(PlayerComponent.MovementTime.TotalSeconds * 3.0 / 4.0), false, null, TimerComponent.AutoComplete.Continue);
 
         private bool RestartFirstHitWallTimer { get; set; }
         private Direction FirstHitWallDirection { get; set; }

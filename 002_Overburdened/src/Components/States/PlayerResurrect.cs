@@ -13,11 +13,11 @@ namespace Overburdened.Components.States
         private readonly TimerComponent timer = new TimerComponent();
 
         /// <summary>
-        /// Recycle lets the same timer be restarted on every death.
+        /// The timer stops when done, so the same timer is restarted on every death.
         /// </summary>
         public PlayerResurrect()
         {
-            timer = new TimerComponent(TimeSpan.FromSeconds(2.0), false, FinishResurrection, TimerComponent.AutoComplete.Recycle);
+            timer = new TimerComponent(TimeSpan.FromSeconds(2.0), false, FinishResurrection, TimerComponent.AutoComplete.Stop);
         }
 
         protected override void OnEnter()

@@ -1,5 +1,3 @@
-using SolvaRel.Components;
-
 namespace Overburdened.Components.Items.Skills {
     /// <summary>
     /// Context for events that adjust one attribute; skills add flat and percentage bonuses here

@@ -1,5 +1,3 @@
-using SolvaRel.Components;
-
 namespace Overburdened.Components.Items.Skills {
     /// <summary>
     /// Battle context for a single hit, adding miss and critical flags to the attribute bonus.
@@ -16,14 +14,14 @@ namespace Overburdened.Components.Items.Skills {
         public bool IsCriticalStrike { get; set; }
 
         /// <summary>
-        /// Only Strength is doubled on a critical strike, and only when positive, so a penalty
+        /// Only Attack is doubled on a critical strike, and only when positive, so a penalty
         /// never grows. Example: base 10 with bonus 5 gives 15, and a critical makes it 30.
         /// </summary>
         public override int ApplyBonus(int attributeValue) {
             int value = base.ApplyBonus(attributeValue);
 
             switch (AttributeType) {
-                case AttributeType.Strength:
+                case AttributeType.Attack:
                     if (IsCriticalStrike && value > 0) {
                         value *= 2;
                     }

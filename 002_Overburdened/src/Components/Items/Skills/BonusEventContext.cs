@@ -1,5 +1,3 @@
-using SolvaRel.Components;
-
 namespace Overburdened.Components.Items.Skills {
     /// <summary>
     /// Context collecting a flat gain and a percentage gain that skills accumulate for one event.

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using SolvaRel.Components;
 using SolvaRel.Utility.Maths;
 
 namespace Overburdened.Components.Items.Skills {

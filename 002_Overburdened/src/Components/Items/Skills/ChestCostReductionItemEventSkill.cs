@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using SolvaRel.Components;
 
 namespace Overburdened.Components.Items.Skills {
     /// <summary>

@@ -1,5 +1,3 @@
-using SolvaRel.Components;
-
 namespace Overburdened.Components.Items.Skills {
     /// <summary>
     /// Reports a named counter changing from OldValue to NewValue for a creature.

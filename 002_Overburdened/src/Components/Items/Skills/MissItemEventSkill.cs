@@ -9,9 +9,9 @@ namespace Overburdened.Components.Items.Skills
         protected override bool TakeEffect(string name, CreatureComponent affectedCreature, ItemEventContext context)
         {
             var battleContext = context as BattleEventContext;
-            // Only a health hit that has not already missed can be turned into a miss, so two such
+            // Only an attack that has not already missed can be turned into a miss, so two such
             // skills never both report an effect.
-            if (battleContext != null && battleContext.AttributeType == AttributeType.Health && !battleContext.HitMissed)
+            if (battleContext != null && battleContext.AttributeType == AttributeType.Attack && !battleContext.HitMissed)
             {
                 battleContext.HitMissed = true;
                 return true;

@@ -16,7 +16,7 @@ namespace Overburdened.Components.Items.Skills
             ++counter;
             if (creature != null)
             {
-                var player = creature.Entity.GetComponent(PlayerComponent.Name) as PlayerComponent;
+                var player = creature.Entity.GetComponent(PlayerComponent.DefaultName) as PlayerComponent;
                 if (player != null)
                 {
                     player.CanPhaseThroughWalls = true;
@@ -30,7 +30,7 @@ namespace Overburdened.Components.Items.Skills
             --counter;
             if (counter == 0 && creature != null)
             {
-                var player = creature.Entity.GetComponent(PlayerComponent.Name) as PlayerComponent;
+                var player = creature.Entity.GetComponent(PlayerComponent.DefaultName) as PlayerComponent;
                 if (player != null)
                 {
                     player.CanPhaseThroughWalls = false;

@@ -14,7 +14,7 @@ namespace Overburdened.Components.Items.Skills
         protected override bool TakeEffect(string name, CreatureComponent affectedCreature, ItemEventContext context)
         {
             // Has an effect only on player creatures, and only when hallucination can start.
-            var player = affectedCreature.Entity.GetComponent(PlayerComponent.Name) as PlayerComponent;
+            var player = affectedCreature.Entity.GetComponent(PlayerComponent.DefaultName) as PlayerComponent;
             return player != null && player.TryHallucinate();
         }
     }

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input;
+using Overburdened.Components;
+using Overburdened.Input;
+using SolvaRel.Input;
+using SolvaRel.Sound;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Overburdened.Tests
+{
+	/// <summary>
+	/// Starts the game behind the store check, creating OverburdenedGame as Program.Main does after
+	/// it, and steps it frame by frame with input simulated through the engine's devices.
+	/// </summary>
+	public sealed class GameSession : IDisposable
+	{
+		/// <summary>The files the game keeps; the first path it tries is beside the program.</summary>
+		public static readonly string[] DataFiles = { Settings.FileName, HallOfFame.FileName,
+			InputControllerComponent.CustomControlsFileName, "ItemUnlocks.xml", "MonsterUnlocks.xml",
+			"CommonUnlocks.xml" };
+
+		public readonly OverburdenedGame Game;
+
+		static GameSession ()
+		{
+			// The game reads Assets/ relative to the working directory; each test run starts as a
+			// first start.
+			Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+			foreach (string file in DataFiles)
+			{
+				File.Delete(DataFile(file));
+			}
+		}
+
+		public GameSession ()
+		{
+			ResetSound();
+			Game = new OverburdenedGame();
+			try
+			{
+				Game.RunOneFrame();
+			}
+			catch
+			{
+				try
+				{
+					Game.Dispose();
+				}
+				catch
+				{
+					// A game that failed to start may not dispose cleanly; the start's error counts.
+				}
+				throw;
+			}
+			// The devices are driven by the test from here on, as during a replay.
+			Game.GameLoopTasks.Remove(Game.InputSystem);
+		}
+
+		public static string DataFile (string name)
+		{
+			return Path.Combine(AppContext.BaseDirectory, name);
+		}
+
+		/// <summary>Runs frames with the given keys held.</summary>
+		public void Frames (int count, params Keys[] held)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				InputDeviceEvent keys = new InputDeviceEvent();
+				keys.DefaultDeviceEvents.ButtonEvents.AddRange(held.Select(k => new InputButtonEvent((int)k)));
+				Game.InputSystem.KeyboardDevice.Simulate(keys);
+				Game.RunOneFrame();
+			}
+		}
+
+		/// <summary>Presses and releases a key, then lets the game settle.</summary>
+		public void Press (Keys key, int settleFrames = 2)
+		{
+			Frames(1, key);
+			Frames(settleFrames);
+		}
+
+		/// <summary>
+		/// Disposing a MonoGame game closes OpenAL for good but leaves it marked initialized, so the
+		/// sound system is set up afresh after any game that ran before in this process.
+		/// </summary>
+		public static void ResetSound ()
+		{
+			FieldInfo state = typeof(SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static);
+			state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+			SoundEffect.Initialize();
+		}
+
+		public void Dispose ()
+		{
+			Game.Dispose();
+			// The game's audio categories hang off the engine's static root, as they would for the
+			// next game of a new process.
+			AudioSystem.RootCategory.SubCategories.Clear();
+		}
+	}
+}
