@@ -348,6 +348,8 @@ namespace Overburdened
             ScreenManager.AddStateValue("CreditsMenu", new CreditsMenuScreen());
             ScreenManager.AddStateValue("FinishedCreditsMenu", new FinishedCreditsMenuScreen());
             ScreenManager.AddStateValue("FinishedMenu", new FinishedMenuScreen());
+            ScreenManager.AddStateValue("DiagnosticPlay", new DiagnosticPlayScreen());
+            ScreenManager.AddStateValue("ItemDiagnostic", new ItemDiagnosticScreen());
             // The stack is pushed bottom-first: the inn play screen stays beneath the title menu,
             // which is the first screen shown.
             ScreenManager.PushStateValue("InnPlay");
@@ -600,6 +602,7 @@ namespace Overburdened
 
             // Setup descriptors and stats related to Steam trophies
             TrophyUnlocks = new AchievementSystem(new SteamAchievementPersistencyManager());
+            TrophyUnlocks.AchievementUnlocked = OnTrophyUnlocked;
             if (SteamService.Instance.IsInitialized)
             {
                 // The default ID is replaced by the ID reported by the running client, which is

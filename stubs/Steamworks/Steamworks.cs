@@ -98,6 +98,10 @@ namespace Steamworks
 		public static Callback<T> Create (DispatchDelegate func)
 		{
 			Callback<T> callback = new Callback<T>(func);
+			if (Registered.Count == 0)
+			{
+				SteamAPI.Registrations.Add(Registered.Clear);
+			}
 			Registered.Add(callback);
 			return callback;
 		}
@@ -120,6 +124,7 @@ namespace Steamworks
 		public static bool ClientRunning { get; set; }
 
 		internal static readonly Queue<Action> PendingCallbacks = new Queue<Action>();
+		internal static readonly List<Action> Registrations = new List<Action>();
 
 		public static bool RestartAppIfNecessary (AppId_t appId)
 		{
@@ -131,9 +136,12 @@ namespace Steamworks
 			return ClientRunning;
 		}
 
+		/// <summary>Ends the client connection: pending callbacks and registrations are dropped.</summary>
 		public static void Shutdown ()
 		{
 			PendingCallbacks.Clear();
+			Registrations.ForEach(clear => clear());
+			Registrations.Clear();
 		}
 
 		public static void RunCallbacks ()

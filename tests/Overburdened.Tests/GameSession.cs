@@ -50,7 +50,7 @@ namespace Overburdened.Tests
 			{
 				try
 				{
-					Game.Dispose();
+					Dispose();
 				}
 				catch
 				{
@@ -60,6 +60,7 @@ namespace Overburdened.Tests
 			}
 			// The devices are driven by the test from here on, as during a replay.
 			Game.GameLoopTasks.Remove(Game.InputSystem);
+			Game.InactiveSleepTime = TimeSpan.Zero;
 		}
 
 		public static string DataFile (string name)
@@ -75,6 +76,9 @@ namespace Overburdened.Tests
 				InputDeviceEvent keys = new InputDeviceEvent();
 				keys.DefaultDeviceEvents.ButtonEvents.AddRange(held.Select(k => new InputButtonEvent((int)k)));
 				Game.InputSystem.KeyboardDevice.Simulate(keys);
+				// One fixed step a frame: a lagging machine never catches up with a second update
+				// that would read a simulated key twice as pressed.
+				Game.ResetElapsedTime();
 				Game.RunOneFrame();
 			}
 		}
@@ -97,12 +101,20 @@ namespace Overburdened.Tests
 			SoundEffect.Initialize();
 		}
 
+		/// <summary>Ends the game as Program.Main does, then clears what the engine keeps in statics.</summary>
 		public void Dispose ()
 		{
-			Game.Dispose();
-			// The game's audio categories hang off the engine's static root, as they would for the
-			// next game of a new process.
-			AudioSystem.RootCategory.SubCategories.Clear();
+			try
+			{
+				Game.Dispose();
+			}
+			finally
+			{
+				SteamService.Instance.Shutdown();
+				// The game's audio categories hang off the engine's static root, so the next game
+				// finds it as in a new process.
+				AudioSystem.RootCategory.SubCategories.Clear();
+			}
 		}
 	}
 }

@@ -37,15 +37,18 @@ namespace SolvaRel.Utility
 
         public Size Size { get { return new Size(Width, Height); } }
 
+        /// <summary>
+        /// Reading outside the grid gives the default value, so an empty grid reads as empty cells.
+        /// </summary>
         public T this[int x, int y]
         {
-            get { return Items[x, y]; }
+            get { return IsValidIndex(new Point(x, y)) ? Items[x, y] : DefaultValue; }
             set { Items[x, y] = value; }
         }
 
         public T this[Point index]
         {
-            get { return Items[index.X, index.Y]; }
+            get { return this[index.X, index.Y]; }
             set { Items[index.X, index.Y] = value; }
         }
 

@@ -57,7 +57,7 @@ namespace Overburdened.Screens
 
 		public GamePlayScreen()
 		{
-			InventoryOpenedSince = new TimerComponent(InventoryPauseTime);
+			InventoryOpenedSince = new TimerComponent(InventoryPauseTime, true);
 		}
 		protected override void OnEnter()
 		{

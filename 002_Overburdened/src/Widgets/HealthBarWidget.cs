@@ -39,6 +39,7 @@ namespace Overburdened.Widgets
 			Name = DefaultName;
 			AutoRefreshLayout = false; //done manually
 			Alignment = Alignment.TopLeft;
+			MeasureTypes = MeasureTypes.WrapContent;
 			Orientation = ListWidgetOrientation.Horizontal;
 
 			Throw.ArgumentNull.IsNull(health, "health");

@@ -55,9 +55,11 @@ namespace Overburdened.Widgets
       Add(TextWidget);
 
 			// The frame has zero size and is centered, so the line graphic is laid over the label
-			// without changing how the widget is measured.
+			// without changing how the widget is measured. The line starts at the text's size, as
+			// a label turned off before its first arrange is measured with it, and a zero height
+			// less the top padding would be negative.
 			ToggleGraphicFrameWidget = new CompositeWidget() { AutoRefreshLayout = false, MeasureTypes = MeasureTypes.Absolute, AbsoluteSize = Size.Zero, Alignment = Alignment.Center };
-			ToggleGraphicWidget = new Widget() { AutoRefreshLayout = false, MeasureTypes = MeasureTypes.Absolute, Alignment = Alignment.Center, Padding = Padding.ForTop(-4), Graphic = OverburdenedGame.MenuTextInactiveGraphic };
+			ToggleGraphicWidget = new Widget() { AutoRefreshLayout = false, MeasureTypes = MeasureTypes.Absolute, AbsoluteSize = TextWidget.GraphicSprite.CalculateHintSize(), Alignment = Alignment.Center, Padding = Padding.ForTop(-4), Graphic = OverburdenedGame.MenuTextInactiveGraphic };
 			ToggleGraphicFrameWidget.Add(ToggleGraphicWidget);
     }
 

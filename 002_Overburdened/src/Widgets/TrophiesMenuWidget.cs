@@ -35,7 +35,7 @@ namespace Overburdened.Widgets
 
 			InitializeTrophyChildWidgets( assets );
 
-			// Requires at least one achievement; an empty system leaves cell (0, 0) null.
+			// An empty system leaves cell (0, 0) null, and no trophy is shown.
 			PrepareVisibleTrophyWidgets( gridLayout[0, 0] );
 		}
 

@@ -7,7 +7,7 @@ using Overburdened.Screens;
 using SolvaRel.Utility.Maths;
 using Xunit;
 
-namespace Overburdened.Tests.Game
+namespace Overburdened.Tests
 {
 	public class FightTests
 	{

@@ -8,12 +8,9 @@ namespace SolvaRel.Widgets.Common
 	/// Widget that shows a text sprite over its graphic and by default takes the size of the
 	/// text.
 	/// </summary>
-	public class TextWidget : Widget
+	public class TextWidget : GraphicSpriteWidget<SpriteTextComponent>
 	{
 		public const string DefaultName = "TextWidget";
-		
-		
-		private SpriteTextComponent graphicSprite;
 		
 		
 		public TextWidget(SpriteTextComponent graphicSprite)
@@ -24,52 +21,8 @@ namespace SolvaRel.Widgets.Common
 		/// graphic; nothing is then shown or measured for the text.
 		/// </summary>
 		public TextWidget(WidgetStyle style, SpriteTextComponent graphicSprite)
-			: base(style)
-		{
-			this.AutoRefreshLayout = false;
-			this.MeasureTypes = MeasureTypes.WrapContent;
-			this.graphicSprite = graphicSprite;
-			this.Name = DefaultName;
-			this.AutoRefreshLayout = true;
-		}
+			: base(style, graphicSprite, DefaultName) { }
 		
-		protected override Size MeasureContents(MeasureConstraints constraints, Size size)
-		{
-			Size measurement = base.MeasureContents(constraints, size);
-			
-			if (this.GraphicSprite != null)
-			{
-				measurement.ExpandToFit(this.GraphicSprite.CalculateHintSize());
-			}
-			
-			return measurement;
-		}
-		
-		public override void Draw(GameTime gameTime)
-		{
-			base.Draw(gameTime);
-			
-			if (this.GraphicSprite != null)
-			{
-				this.GraphicSprite.DrawInScreenSpace(gameTime, this.Bounds);
-			}
-		}
-		
-		public SpriteTextComponent GraphicSprite
-		{
-			get
-			{
-				return this.graphicSprite;
-			}
-			set
-			{
-				if (this.graphicSprite != value)
-				{
-					this.graphicSprite = value;
-					this.RefreshLayoutAutomatic();
-				}
-			}
-		}
 		
 		/// <summary>
 		/// The text of the text sprite; layout is refreshed only when the text changed.

@@ -1,0 +1,74 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Overburdened.Screens;
+using Xunit;
+
+namespace Overburdened.Tests.Progress
+{
+	public class StoryPlayTests
+	{
+		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
+		private const int StepFrames = 16;
+
+		private static InnPlayScreen EnterTheInn (GameSession session)
+		{
+			session.Press(Keys.Space, 80);
+			return Assert.IsType<InnPlayScreen>(session.Game.ScreenManager.CurrentValue);
+		}
+
+		/// <summary>The scene shows the buzzard at (9, 5) on the scene map, with no hero in it.</summary>
+		private static StoryPlayScreen AssertTheScenePlays (GameSession session)
+		{
+			StoryPlayScreen story = Assert.IsType<StoryPlayScreen>(session.Game.ScreenManager.CurrentValue);
+			session.Frames(75);
+			Assert.Same(story, session.Game.ScreenManager.CurrentValue);
+			Assert.Equal(new Point(9, 5), story.Buzzard.Creature.Point.Point);
+			Assert.Equal(new Point(-1, -1), story.Player.Movement.Point);
+			return story;
+		}
+
+		[Fact]
+		public void TheOldGuyTellsTheStoryAndTheHeroWalksOnOnceItIsSkipped ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				InnPlayScreen inn = EnterTheInn(session);
+
+				// From (9, 9) to the old guy at (4, 5).
+				for (int i = 0; i < 5; i++)
+					session.Press(Keys.Left, StepFrames);
+				for (int i = 0; i < 4; i++)
+					session.Press(Keys.Up, StepFrames);
+				AssertTheScenePlays(session);
+
+				session.Press(Keys.Escape);
+
+				Assert.Same(inn, session.Game.ScreenManager.CurrentValue);
+				Point standing = inn.Player.Movement.Point;
+				session.Press(Keys.Right, StepFrames);
+				Assert.Equal(standing + new Point(1, 0), inn.Player.Movement.Point);
+			}
+		}
+
+		[Fact]
+		public void TheMainMenuStoryPlaysTheSceneAndSkippingReturnsToTheMenu ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				EnterTheInn(session);
+				session.Press(Keys.Escape);
+				MainMenuScreen menu = Assert.IsType<MainMenuScreen>(session.Game.ScreenManager.CurrentValue);
+
+				// Start, Options, Help, Story.
+				for (int i = 0; i < 3; i++)
+					session.Press(Keys.Down);
+				session.Press(Keys.Enter);
+				AssertTheScenePlays(session);
+
+				session.Press(Keys.Escape);
+
+				Assert.Same(menu, session.Game.ScreenManager.CurrentValue);
+			}
+		}
+	}
+}

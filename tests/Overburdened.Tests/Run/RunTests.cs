@@ -1,0 +1,333 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Overburdened.Components;
+using Overburdened.Screens;
+using SolvaRel.Assets;
+using SolvaRel.Services;
+using SolvaRel.Utility.Maths;
+using Xunit;
+
+namespace Overburdened.Tests.Run
+{
+	/// <summary>
+	/// A run from the inn's trap door, played with simulated keys. After the entry fade the level
+	/// is rebuilt from Data/Corridor.tmx: the hero at the west end of a corridor along map row 2,
+	/// the stairs two tiles below him.
+	/// </summary>
+	public class RunTests
+	{
+		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
+		private const int StepFrames = 16;
+		/// <summary>The black screen on entering from the inn: 0.5 s in, 2.5 s black, 1 s out.</summary>
+		private const int EntryFrames = 250;
+		/// <summary>The black screen between normal levels: 0.5 s in, 2 s black, 1 s out.</summary>
+		private const int LevelFrames = 220;
+		/// <summary>One exchange of blows after a bump.</summary>
+		private const int FightFrames = 60;
+		private static readonly Point Start = new Point(3, 2);
+
+		internal static DungeonPlayScreen EnterTheDungeon (GameSession session, bool nightmare = false)
+		{
+			session.Press(Keys.Space, 80);
+			for (int i = 0; i < 3; i++)
+				session.Press(Keys.Up, StepFrames);
+			if (nightmare)
+				session.Press(Keys.Down);
+			session.Press(Keys.Enter, EntryFrames);
+			return Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
+		}
+
+		/// <summary>Rebuilds the current level from the corridor template.</summary>
+		internal static void BuildCorridor (GameSession session, DungeonPlayScreen dungeon)
+		{
+			using (AssetRepository data = new AssetRepository(DataFolder()))
+			{
+				DungeonProfile profile = new DungeonProfile { DungeonSetAssetName = AssetPaths.Graphics.Dungeon1Xml, LevelType = DungeonType.Diagnostic };
+				dungeon.Generator.Generate(session.Game.AssetRepository, data.Load<DungeonTemplate>("Corridor.tmx").Value, profile);
+			}
+		}
+
+		internal static string DataFolder ([CallerFilePath] string file = "")
+		{
+			return Path.Combine(Path.GetDirectoryName(file), "Data");
+		}
+
+		/// <summary>The corridor tile count steps east of the start.</summary>
+		private static Point East (int count)
+		{
+			return Start + new Point(count, 0);
+		}
+
+		private static void Walk (GameSession session, Keys direction, int steps = 1)
+		{
+			for (int i = 0; i < steps; i++)
+				session.Press(direction, StepFrames);
+		}
+
+		private static PickupDescriptor Pickup (DungeonPlayScreen dungeon, string name)
+		{
+			return dungeon.Dungeon.PickupDatabase.IndexingByName[name];
+		}
+
+		/// <summary>A poison whose misfortune always comes, as toxicity or as hallucination.</summary>
+		private static PickupDescriptor Poison (bool toxic, int damage = 1)
+		{
+			return new PickupDescriptor
+			{
+				Name = "Test Poison",
+				Type = PickupType.Poison,
+				Sprite = "Poison",
+				Sound = "Poison",
+				MisfortuneSound = "Poison",
+				BonusRange = new Range<int>(damage),
+				Misfortune = 100,
+				MisfortuneHallucination = toxic ? 100 : -1,
+			};
+		}
+
+		/// <summary>The pop-up numbers and texts the dungeon shows.</summary>
+		private static List<NotificationComponent> Notifications (DungeonPlayScreen dungeon)
+		{
+			FieldInfo field = typeof(NotificationSystem).GetField("notifications", BindingFlags.NonPublic | BindingFlags.Instance);
+			return ((IEnumerable<NotificationComponent>)field.GetValue(dungeon.Dungeon.Notifications)).ToList();
+		}
+
+		[Fact]
+		public void TheHeroWalksAndTakesTheStairsFromLevelToLevel ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				Assert.Equal(0, dungeon.Dungeon.Level);
+				BuildCorridor(session, dungeon);
+
+				Walk(session, Keys.Right);
+				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
+				// Into the corridor wall: the hero bumps it and stays.
+				Walk(session, Keys.Up);
+				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
+
+				Walk(session, Keys.Left);
+				Walk(session, Keys.Down, 2);
+				session.Frames(LevelFrames);
+
+				// The next level of DungeonProfiles.csv is built from a template of Dungeons/.
+				Assert.Equal(1, dungeon.Dungeon.Level);
+				Assert.Same(dungeon.Dungeon.Profiles.Value[1], dungeon.Dungeon.CurrentProfile);
+				Point hero = dungeon.Player.Creature.Point.Point;
+				Assert.False(dungeon.Dungeon.IsWallTile(hero));
+				Assert.NotEqual(hero, dungeon.Dungeon.Stairs.Point.Point);
+				Assert.Contains(dungeon.Dungeon.Monsters, monster => monster.Descriptor != null);
+
+				BuildCorridor(session, dungeon);
+				Walk(session, Keys.Down, 2);
+				// The shop follows with the short fade; its keeper greets the hero.
+				session.Frames(LevelFrames);
+				Assert.Equal(DungeonType.PickupShop, dungeon.Dungeon.CurrentProfile.LevelType);
+				Assert.Equal(dungeon.Dungeon.ShopKeeper.Entity, dungeon.Dungeon.Entities[dungeon.Dungeon.ShopKeeper.Point.Point]);
+				Assert.NotEqual(0, dungeon.SpeechBubbles.Count);
+			}
+		}
+
+		[Fact]
+		public void ANightmareRunStartsWithTheNightmareAttributesAndMovesAlike ()
+		{
+			string unlocksFile = GameSession.DataFile("CommonUnlocks.xml");
+			try
+			{
+				using (GameSession session = new GameSession())
+				{
+					// Nightmare opens once HardMode is unlocked, as after a finished run.
+					AchievementSystem unlocks = OverburdenedGame.CommonUnlocks;
+					Achievement hardMode = unlocks.First(a => a.Descriptor.ExternalReference == "HardMode");
+					for (int i = 0; i < 100 && !hardMode.Status.IsUnlocked; i++)
+						unlocks.FireEvent(hardMode.Descriptor.EventNames[0]);
+					((InnPlayScreen)session.Game.ScreenManager.GetStateValue(ScreenNames.InnPlay)).Statue.InitializeUnlockState();
+
+					DungeonPlayScreen dungeon = EnterTheDungeon(session, nightmare: true);
+
+					Assert.True(dungeon.Mode.IsNightmare);
+					Assert.True(dungeon.Dungeon.Mode.IsNightmare);
+					AttributesComponent attributes = dungeon.Player.Creature.Attributes;
+					Assert.Equal(new[] { 1, 0, 2, 1, 0 }, new[] { attributes.Attack, attributes.Defense, attributes.Vitality, attributes.Speed, attributes.Luck });
+					Assert.Equal(2, dungeon.Player.Creature.Health.Health);
+
+					BuildCorridor(session, dungeon);
+					Walk(session, Keys.Right, 2);
+					Assert.Equal(East(2), dungeon.Player.Creature.Point.Point);
+				}
+			}
+			finally
+			{
+				File.Delete(unlocksFile);
+			}
+		}
+
+		[Fact]
+		public void BumpingAMonsterFightsItUntilItDiesLeavingGoldACorpseAndAKill ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				BuildCorridor(session, dungeon);
+				PlayerComponent player = dungeon.Player;
+				MonsterComponent rat = dungeon.Dungeon.CreateMonster(East(1), dungeon.Dungeon.MonsterDatabase.IndexingByName["Rat"]);
+				rat.Creature.Inventory.Clear();
+				rat.Creature.Attributes.Attack = 2;
+				rat.Creature.Attributes.Vitality = 2;
+				rat.Creature.Health.Health = 2;
+				// No chance of a critical strike or a dodge of the hero's.
+				player.Creature.Inventory.DefaultSkills.Clear();
+
+				session.Press(Keys.Right, FightFrames);
+
+				// One exchange of blows: each side loses what the other's attack exceeds its defense.
+				Assert.Equal(2 - 1, rat.Creature.Health.Health);
+				Assert.Equal(3 - 1, player.Creature.Health.Health);
+				Assert.Equal(East(0), player.Creature.Point.Point);
+				Assert.NotEmpty(Notifications(dungeon));
+
+				session.Press(Keys.Right, FightFrames);
+
+				Assert.InRange(player.Creature.Health.Health, 1, 2);
+				Assert.Null(rat.Descriptor);
+				Assert.Null(dungeon.Dungeon.Entities[East(1)]);
+				Assert.Equal(1, player.Creature.Counters["MonsterRat"]);
+				Assert.InRange(player.Gold, 1, 3);
+				Walk(session, Keys.Right);
+				Assert.Equal(East(1), player.Creature.Point.Point);
+			}
+		}
+
+		[Fact]
+		public void WalkingOverPickupsGrantsThemAndBumpingAChestOpensItForItsPrice ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				BuildCorridor(session, dungeon);
+				PlayerComponent player = dungeon.Player;
+				CreatureComponent hero = player.Creature;
+				DungeonComponent level = dungeon.Dungeon;
+				level.CreatePickup(East(1), Pickup(dungeon, "Large Gold Sack"));
+				level.CreatePickup(East(2), Pickup(dungeon, "Attack Potion"));
+				level.CreatePickup(East(3), Pickup(dungeon, "Vitality Potion"));
+				level.CreatePickup(East(4), Pickup(dungeon, "Health Potion"));
+				level.CreatePickup(East(5), Poison(toxic: false));
+				level.CreatePickup(East(6), Poison(toxic: true));
+				level.CreateChest(East(7), level.ChestDatabase.IndexingByName["Small"]);
+
+				Walk(session, Keys.Right, 2);
+				Assert.InRange(player.Gold, 3, 6);
+				Assert.Equal(2, hero.Attributes.Attack);
+
+				Walk(session, Keys.Right, 2);
+				Assert.Equal(4, hero.Health.MaxHealth);
+				Assert.Equal(4, hero.Health.Health);
+				Assert.Equal(1, hero.Counters["Pickup Health Potion"]);
+
+				// Hallucinating: a fright the first time, and fake monsters on the next level.
+				Walk(session, Keys.Right);
+				Assert.Equal(1, player.HallucinationsToCreate);
+				Assert.NotEqual(0, dungeon.SpeechBubbles.Count);
+				Assert.Equal(4, hero.Health.Health);
+
+				Walk(session, Keys.Right);
+				Assert.Equal(3, hero.Health.Health);
+				Assert.Equal(East(6), hero.Point.Point);
+				Assert.DoesNotContain(level.Entities, entity => entity != null && entity.Name == PickupComponent.EntityName);
+
+				// Bumping the chest pays its price and puts its item into the empty slot.
+				int gold = player.Gold;
+				Walk(session, Keys.Right);
+				Assert.Equal(1, hero.Counters["ChestSmall"]);
+				Assert.Equal(gold - 1, player.Gold);
+				Assert.NotNull(hero.Inventory.LastPickedUp);
+				Assert.Same(hero.Inventory.LastPickedUp, hero.Inventory[hero.Inventory.LastPickedUp.Type]);
+				Assert.Equal(East(6), hero.Point.Point);
+			}
+		}
+
+		[Fact]
+		public void ThePauseMenuResumesOpensInventoryAndOptionsRestartsAndExitsToTheInn ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonComponent firstRun = dungeon.Dungeon;
+
+				session.Press(Keys.Escape);
+				Assert.IsType<PauseMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				session.Press(Keys.Enter);
+				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+
+				session.Press(Keys.Escape);
+				session.Press(Keys.Down);
+				session.Press(Keys.Enter);
+				Assert.IsType<InventoryMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				session.Press(Keys.Escape);
+				Assert.IsType<PauseMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				session.Press(Keys.Down);
+				session.Press(Keys.Enter);
+				Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				session.Press(Keys.Escape);
+				Assert.IsType<PauseMenuScreen>(session.Game.ScreenManager.CurrentValue);
+
+				// Restart: a new run, through the inn.
+				session.Press(Keys.Down);
+				session.Press(Keys.Down);
+				session.Press(Keys.Enter, EntryFrames);
+				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.NotSame(firstRun, dungeon.Dungeon);
+				Assert.Equal(0, dungeon.Dungeon.Level);
+
+				session.Press(Keys.Escape);
+				for (int i = 0; i < 5; i++)
+					session.Press(Keys.Down);
+				session.Press(Keys.Enter, 80);
+				InnPlayScreen inn = Assert.IsType<InnPlayScreen>(session.Game.ScreenManager.CurrentValue);
+				Point start = inn.Player.Movement.Point;
+				session.Press(Keys.Left, StepFrames);
+				Assert.Equal(start + new Point(-1, 0), inn.Player.Movement.Point);
+			}
+		}
+
+		[Fact]
+		public void TheHeroDiesTheNarratorSpeaksAndTheDeathMenuRetriesTheRun ()
+		{
+			using (GameSession session = new GameSession())
+			{
+				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				BuildCorridor(session, dungeon);
+				PlayerComponent player = dungeon.Player;
+				dungeon.Dungeon.CreatePickup(East(1), Poison(toxic: true, damage: 5));
+
+				Walk(session, Keys.Right);
+				Assert.True(player.IsStayingDead);
+				Assert.Equal("Test Poison", player.KilledByPickup);
+				// Dead, the hero no longer moves and the game cannot be paused.
+				Walk(session, Keys.Right);
+				session.Press(Keys.Escape);
+				Assert.Equal(East(1), player.Creature.Point.Point);
+				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+
+				session.Frames(60);
+				Assert.NotEqual(0, dungeon.SpeechBubbles.Count);
+				session.Frames(4 * 60);
+				Assert.IsType<DeathMenuScreen>(session.Game.ScreenManager.CurrentValue);
+
+				session.Press(Keys.Enter, EntryFrames);
+				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.NotSame(player, dungeon.Player);
+				Assert.False(dungeon.Player.IsStayingDead);
+				Assert.Equal(3, dungeon.Player.Creature.Health.Health);
+				Assert.Equal(0, dungeon.Dungeon.Level);
+			}
+		}
+	}
+}
