@@ -4,6 +4,7 @@
 // test's own call may set either answer otherwise. Stats and achievements are kept in memory.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Steamworks
@@ -71,7 +72,6 @@ namespace Steamworks
 	public enum EResult
 	{
 		k_EResultOK = 1,
-		k_EResultFail = 2,
 	}
 
 	public struct UserStatsReceived_t
@@ -87,7 +87,6 @@ namespace Steamworks
 	{
 		public delegate void DispatchDelegate (T param);
 
-		internal static readonly List<Callback<T>> Registered = new List<Callback<T>>();
 		private readonly DispatchDelegate func;
 
 		private Callback (DispatchDelegate func)
@@ -98,17 +97,13 @@ namespace Steamworks
 		public static Callback<T> Create (DispatchDelegate func)
 		{
 			Callback<T> callback = new Callback<T>(func);
-			if (Registered.Count == 0)
-			{
-				SteamAPI.Registrations.Add(Registered.Clear);
-			}
-			Registered.Add(callback);
+			SteamAPI.Callbacks.Add(callback);
 			return callback;
 		}
 
 		internal static void Dispatch (T param)
 		{
-			foreach (Callback<T> callback in Registered.ToArray())
+			foreach (Callback<T> callback in SteamAPI.Callbacks.OfType<Callback<T>>())
 			{
 				callback.func(param);
 			}
@@ -124,7 +119,7 @@ namespace Steamworks
 		public static bool ClientRunning { get; set; }
 
 		internal static readonly Queue<Action> PendingCallbacks = new Queue<Action>();
-		internal static readonly List<Action> Registrations = new List<Action>();
+		internal static readonly List<object> Callbacks = new List<object>();
 
 		public static bool RestartAppIfNecessary (AppId_t appId)
 		{
@@ -140,8 +135,7 @@ namespace Steamworks
 		public static void Shutdown ()
 		{
 			PendingCallbacks.Clear();
-			Registrations.ForEach(clear => clear());
-			Registrations.Clear();
+			Callbacks.Clear();
 		}
 
 		public static void RunCallbacks ()
@@ -155,27 +149,23 @@ namespace Steamworks
 
 	public static class SteamClient
 	{
-		public static SteamAPIWarningMessageHook_t WarningMessageHook { get; private set; }
-
 		public static void SetWarningMessageHook (SteamAPIWarningMessageHook_t hook)
 		{
-			WarningMessageHook = hook;
+			// Without a client there are no warnings to pass to the hook.
 		}
 	}
 
 	public static class SteamUtils
 	{
-		public static AppId_t AppId { get; set; }
-
 		public static AppId_t GetAppID ()
 		{
-			return AppId;
+			return new AppId_t(0u);
 		}
 	}
 
 	public static class SteamUser
 	{
-		public static CSteamID SteamId { get; set; } = new CSteamID(1);
+		private static readonly CSteamID SteamId = new CSteamID(1);
 
 		public static bool BLoggedOn ()
 		{
@@ -203,7 +193,7 @@ namespace Steamworks
 			SteamAPI.PendingCallbacks.Enqueue(() => Callback<UserStatsReceived_t>.Dispatch(
 				new UserStatsReceived_t
 				{
-					m_nGameID = SteamUtils.AppId.m_AppId,
+					m_nGameID = SteamUtils.GetAppID().m_AppId,
 					m_eResult = EResult.k_EResultOK,
 					m_steamIDUser = SteamUser.GetSteamID(),
 				}));
@@ -234,7 +224,12 @@ namespace Steamworks
 
 		public static bool SetAchievement (string name)
 		{
-			return SteamAPI.ClientRunning && Achievements.Add(name) | true;
+			if (!SteamAPI.ClientRunning)
+			{
+				return false;
+			}
+			Achievements.Add(name);
+			return true;
 		}
 
 		public static bool ResetAllStats (bool achievementsToo)

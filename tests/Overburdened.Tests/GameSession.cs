@@ -6,7 +6,9 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
 using Overburdened.Input;
+using Overburdened.Screens;
 using SolvaRel.Input;
+using SolvaRel.Services;
 using SolvaRel.Sound;
 using Xunit;
 
@@ -24,6 +26,11 @@ namespace Overburdened.Tests
 		public static readonly string[] DataFiles = { Settings.FileName, HallOfFame.FileName,
 			InputControllerComponent.CustomControlsFileName, "ItemUnlocks.xml", "MonsterUnlocks.xml",
 			"CommonUnlocks.xml" };
+
+		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
+		public const int StepFrames = 16;
+		/// <summary>The black screen on entering the dungeon from the inn: 0.5 s in, 2.5 s black, 1 s out.</summary>
+		public const int EntryFrames = 250;
 
 		public readonly OverburdenedGame Game;
 
@@ -88,6 +95,38 @@ namespace Overburdened.Tests
 		{
 			Frames(1, key);
 			Frames(settleFrames);
+		}
+
+		/// <summary>Skips the title with a key and waits for its 1 s fade to end.</summary>
+		public InnPlayScreen EnterTheInn ()
+		{
+			Press(Keys.Space, 80);
+			return Assert.IsType<InnPlayScreen>(Game.ScreenManager.CurrentValue);
+		}
+
+		/// <summary>
+		/// Walks from the inn's start onto the trap door and enters the dungeon in normal mode, or
+		/// in nightmare mode, the start menu's second entry; waits for the black screen to end.
+		/// </summary>
+		public DungeonPlayScreen EnterTheDungeon (bool nightmare = false)
+		{
+			EnterTheInn();
+			for (int i = 0; i < 3; i++)
+				Press(Keys.Up, StepFrames);
+			if (nightmare)
+				Press(Keys.Down);
+			Press(Keys.Enter, EntryFrames);
+			return Assert.IsType<DungeonPlayScreen>(Game.ScreenManager.CurrentValue);
+		}
+
+		/// <summary>Fires the event of a common unlock until it is unlocked, as finished runs do.</summary>
+		public static void Unlock (string externalReference)
+		{
+			AchievementSystem unlocks = OverburdenedGame.CommonUnlocks;
+			Achievement unlock = unlocks.First(a => a.Descriptor.ExternalReference == externalReference);
+			for (int i = 0; i < 100 && !unlock.Status.IsUnlocked; i++)
+				unlocks.FireEvent(unlock.Descriptor.EventNames[0]);
+			Assert.True(unlock.Status.IsUnlocked);
 		}
 
 		/// <summary>

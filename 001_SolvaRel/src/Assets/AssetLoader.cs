@@ -23,7 +23,6 @@ namespace SolvaRel.Assets
         /// <typeparam name="T">Target type of the asset.</typeparam>
         public struct Context<T> where T : class
         {
-            public readonly string Extension;
             public readonly Stream Stream;
             public readonly AssetLoadContext BaseContext;
 
@@ -39,7 +38,6 @@ namespace SolvaRel.Assets
             /// <param name="stream">The stream of the asset raw data.</param>
             public Context(AssetRepository assetRepository, AssetProvider assetProvider, Asset<T> asset, bool force, bool global, string extension, Stream stream)
             {
-                this.Extension = extension;
                 this.Stream = stream;
 
                 // The unprepared name, so shared assets beside it are found relative to the root directory.
@@ -62,14 +60,9 @@ namespace SolvaRel.Assets
         /// <summary>
         /// Loads the value of the asset.
         /// </summary>
-        /// <exception cref="InvalidOperationException">If the loader returned no instance of the target type.</exception>
         public T LoadAsset<T>(ref Context<T> context) where T : class
         {
-            var value = Load(ref context) as T;
-
-            Throw.InvalidOperation.If(value == null, string.Format("{0} returned no instance of {1}.", GetType(), typeof(T)));
-
-            return value;
+            return (T)Load(ref context);
         }
 
         /// <summary>

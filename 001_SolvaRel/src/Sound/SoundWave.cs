@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Audio;
 using SolvaRel.Utility;
@@ -18,8 +17,6 @@ namespace SolvaRel.Sound
         /// The streams of the instances made so far; those disposed are dropped on Update.
         /// </summary>
         private readonly List<VorbisStream> streams = new List<VorbisStream>();
-
-        private static readonly Predicate<VorbisStream> isDisposed = DisposableResource.IsDisposedPredicate;
 
         /// <summary>
         /// A wave that is not streamed; all its instances play the same decoded sound.
@@ -65,7 +62,7 @@ namespace SolvaRel.Sound
         /// </summary>
         public void Update()
         {
-            streams.RemoveAll(isDisposed);
+            streams.RemoveAll(DisposableResource.IsDisposedPredicate);
 
             foreach (var stream in streams)
             {

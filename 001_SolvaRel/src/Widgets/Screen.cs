@@ -54,21 +54,16 @@ namespace SolvaRel.Widgets
 			return RootWidget != null && RootWidget.HandleInput(gameTime);
 		}
 
+		/// <summary>
+		/// A covered screen is not exited, unlike a plain <see cref="State"/>.
+		/// </summary>
 		protected internal override void OnPause()
 		{
-			OnCovered();
 		}
 
 		protected internal override void OnResume()
 		{
 			OnUncovered();
-		}
-
-		/// <summary>
-		/// Called when another screen is pushed on top of this one.
-		/// </summary>
-		protected virtual void OnCovered()
-		{
 		}
 
 		/// <summary>

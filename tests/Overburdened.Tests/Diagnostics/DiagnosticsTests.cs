@@ -10,9 +10,6 @@ namespace Overburdened.Tests.Diagnostics
 {
 	public class DiagnosticsTests
 	{
-		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
-		private const int StepFrames = 16;
-
 		/// <summary>Runs the game a fixed number of frames, as a host without a window would.</summary>
 		private sealed class FrameRunner : SolvaRel.Game.GameRunner
 		{
@@ -28,12 +25,6 @@ namespace Overburdened.Tests.Diagnostics
 			}
 		}
 
-		private static InnPlayScreen EnterTheInn (GameSession session)
-		{
-			session.Press(Keys.Space, 80);
-			return (InnPlayScreen)session.Game.ScreenManager.CurrentValue;
-		}
-
 		private static Point Hero (GameSession session)
 		{
 			return ((GamePlayScreen)session.Game.ScreenManager.CurrentValue).Player.Movement.Point;
@@ -46,14 +37,14 @@ namespace Overburdened.Tests.Diagnostics
 			Point played;
 			using (GameSession session = new GameSession())
 			{
-				EnterTheInn(session);
+				session.EnterTheInn();
 				session.Game.StartRecording();
 				for (int i = 0; i < 3; i++)
-					session.Press(Keys.Up, StepFrames);
+					session.Press(Keys.Up, GameSession.StepFrames);
 				// The dungeon is laid out from the random numbers; the hero starts where they say.
 				session.Press(Keys.Enter, 120);
-				session.Press(Keys.Right, StepFrames);
-				session.Press(Keys.Down, StepFrames);
+				session.Press(Keys.Right, GameSession.StepFrames);
+				session.Press(Keys.Down, GameSession.StepFrames);
 				played = Hero(session);
 				foreach (string file in files)
 					session.Game.SaveRecording(file);
@@ -64,7 +55,7 @@ namespace Overburdened.Tests.Diagnostics
 			{
 				using (GameSession session = new GameSession())
 				{
-					EnterTheInn(session);
+					session.EnterTheInn();
 					session.Game.LoadReplay(file);
 					session.Game.StartReplaying();
 					for (int i = 0; i < 400 && !session.Game.ReplaySystem.IsFinished; i++)
@@ -90,7 +81,7 @@ namespace Overburdened.Tests.Diagnostics
 				"</EventStrip></RelativeEvent>");
 			using (GameSession session = new GameSession())
 			{
-				EnterTheInn(session);
+				session.EnterTheInn();
 
 				Exception failure = session.Game.RunReplay(file, new FrameRunner());
 
@@ -105,7 +96,7 @@ namespace Overburdened.Tests.Diagnostics
 		{
 			using (GameSession session = new GameSession())
 			{
-				EnterTheInn(session);
+				session.EnterTheInn();
 
 				Assert.True(session.Game.ToggleProfiling());
 				session.Frames(5);
@@ -121,7 +112,7 @@ namespace Overburdened.Tests.Diagnostics
 		{
 			using (GameSession session = new GameSession())
 			{
-				EnterTheInn(session);
+				session.EnterTheInn();
 
 				session.Game.ScreenManager.PushStateValue("DiagnosticPlay");
 				session.Frames(120);
@@ -129,7 +120,7 @@ namespace Overburdened.Tests.Diagnostics
 				Assert.IsType<DiagnosticPlayScreen>(session.Game.ScreenManager.CurrentValue);
 				// DiagnosticDungeon.tmx starts at (1, 3), placed inside the dungeon's border.
 				Assert.Equal(new Point(3, 4), Hero(session));
-				session.Press(Keys.Right, StepFrames);
+				session.Press(Keys.Right, GameSession.StepFrames);
 				Assert.Equal(new Point(4, 4), Hero(session));
 			}
 		}

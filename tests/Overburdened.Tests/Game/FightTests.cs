@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Overburdened.Components;
 using Overburdened.Components.Items.Skills;
 using Overburdened.Screens;
+using SolvaRel.Framework;
 using SolvaRel.Utility.Maths;
 using Xunit;
 
@@ -14,7 +15,7 @@ namespace Overburdened.Tests
 		private static readonly GameTime Frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
 
 		/// <summary>A creature of the inn's dungeon, built as monsters are, at full health.</summary>
-		private static CreatureComponent CreateCreature (GameSession session, Point point, int attack, int defense, int vitality, int speed)
+		internal static CreatureComponent CreateCreature (GameSession session, Point point, int attack, int defense, int vitality, int speed)
 		{
 			InnPlayScreen inn = session.Game.ScreenManager.GetStateValue(ScreenNames.InnPlay) as InnPlayScreen;
 			CreatureComponent creature = new CreatureComponent(session.Game.AssetRepository, inn.Dungeon, new PointComponent { Point = point });
@@ -23,11 +24,15 @@ namespace Overburdened.Tests
 			creature.Attributes.Vitality = vitality;
 			creature.Attributes.Speed = speed;
 			creature.Health.Health = int.MaxValue;
+			creature.PrepareEntity(new Entity());
 			return creature;
 		}
 
-		/// <summary>The faster hero strikes, the foe strikes back if it still lives.</summary>
-		private static void Fight (GameSession session, CreatureComponent hero, CreatureComponent foe)
+		/// <summary>
+		/// The faster hero strikes, the foe strikes back if it still lives; answers whether the
+		/// battle ended.
+		/// </summary>
+		internal static bool Fight (GameSession session, CreatureComponent hero, CreatureComponent foe)
 		{
 			AttackComponent.StartBattle(hero.Attack, foe.Attack, session.Game.Services.GetService<IRandomNumberService>());
 			for (int i = 0; i < 120 && hero.Attack.InBattle; i++)
@@ -35,7 +40,7 @@ namespace Overburdened.Tests
 				hero.Attack.Update(Frame);
 				foe.Attack.Update(Frame);
 			}
-			Assert.False(hero.Attack.InBattle);
+			return !hero.Attack.InBattle;
 		}
 
 		[Fact]
@@ -49,20 +54,20 @@ namespace Overburdened.Tests
 				foe.Health.Death += (oldHealth, newHealth, difference) => deaths.Add(new[] { oldHealth, newHealth, difference });
 
 				foe.Inventory.DefaultSkills.Add(new DodgeItemEventSkill { EventHandled = "SufferDamage" });
-				Fight(session, hero, foe);
+				Assert.True(Fight(session, hero, foe));
 				Assert.True(hero.Attack.HitDodged);
 				Assert.Equal(15, foe.Health.Health);
 				Assert.Equal(17, hero.Health.Health);
 
 				foe.Inventory.DefaultSkills.Clear();
-				Fight(session, hero, foe);
+				Assert.True(Fight(session, hero, foe));
 				Assert.False(hero.Attack.HitDodged);
 				Assert.Equal(15 - (10 - 4), foe.Health.Health);
 				Assert.Equal(14, hero.Health.Health);
 				Assert.Empty(deaths);
 
 				hero.Inventory.DefaultSkills.Add(new CriticalStrikeItemEventSkill { EventHandled = "Attacking" });
-				Fight(session, hero, foe);
+				Assert.True(Fight(session, hero, foe));
 				Assert.False(foe.Health.IsAlive);
 				Assert.Equal(new[] { new[] { 9, 9 - 16, -16 } }, deaths);
 				Assert.Equal(14, hero.Health.Health);
@@ -84,7 +89,7 @@ namespace Overburdened.Tests
 					SpriteEffect = null,
 				});
 
-				Fight(session, hero, foe);
+				Assert.True(Fight(session, hero, foe));
 
 				Assert.Equal(15 - 6, foe.Health.Health);
 				Assert.Equal(20 - 3, hero.Health.Health);

@@ -12,22 +12,10 @@ namespace Overburdened.Tests.Items
 {
 	public class InventoryTests
 	{
-		internal const int StepFrames = 16;
-
 		internal static readonly (Keys Key, Point Offset)[] Directions =
 		{
 			(Keys.Left, new Point(-1, 0)), (Keys.Right, new Point(1, 0)), (Keys.Up, new Point(0, -1)), (Keys.Down, new Point(0, 1)),
 		};
-
-		/// <summary>Title → inn → trap door → Normal; waits for the level's fade to end.</summary>
-		internal static DungeonPlayScreen EnterTheDungeon (GameSession session)
-		{
-			session.Press(Keys.Space, 80);
-			for (int i = 0; i < 3; i++)
-				session.Press(Keys.Up, StepFrames);
-			session.Press(Keys.Enter, 230);
-			return Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
-		}
 
 		/// <summary>Lays an item pickup on a free tile beside the hero; returns the key that walks onto it.</summary>
 		internal static Keys PlaceItemBesideTheHero (DungeonPlayScreen dungeon, ItemDescriptor item)
@@ -51,12 +39,12 @@ namespace Overburdened.Tests.Items
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				CreatureComponent hero = dungeon.Player.Creature;
 				ItemDescriptor axe = dungeon.Dungeon.ItemDatabase.IndexingByName["Axe"];
 				int attack = hero.GetAttributeValue(AttributeType.Attack);
 
-				session.Press(PlaceItemBesideTheHero(dungeon, axe), StepFrames);
+				session.Press(PlaceItemBesideTheHero(dungeon, axe), GameSession.StepFrames);
 
 				Assert.Same(axe, hero.Inventory[ItemType.MainHand]);
 				Assert.Equal(attack + axe.Attributes.Attack, hero.GetAttributeValue(AttributeType.Attack));

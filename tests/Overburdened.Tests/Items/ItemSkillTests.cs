@@ -12,32 +12,6 @@ namespace Overburdened.Tests.Items
 {
 	public class ItemSkillTests
 	{
-		private static readonly GameTime Frame = new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60.0));
-
-		/// <summary>A creature of the inn's dungeon, built as monsters are, at full health.</summary>
-		private static CreatureComponent CreateCreature (GameSession session, int x, int attack, int defense, int vitality, int speed)
-		{
-			InnPlayScreen inn = session.Game.ScreenManager.GetStateValue(ScreenNames.InnPlay) as InnPlayScreen;
-			CreatureComponent creature = new CreatureComponent(session.Game.AssetRepository, inn.Dungeon, new PointComponent { Point = new Point(x, 2) });
-			creature.Attributes.Attack = attack;
-			creature.Attributes.Defense = defense;
-			creature.Attributes.Vitality = vitality;
-			creature.Attributes.Speed = speed;
-			creature.Health.Health = int.MaxValue;
-			creature.PrepareEntity(new SolvaRel.Framework.Entity());
-			return creature;
-		}
-
-		private static void Fight (GameSession session, CreatureComponent hero, CreatureComponent foe)
-		{
-			AttackComponent.StartBattle(hero.Attack, foe.Attack, session.Game.Services.GetService<IRandomNumberService>());
-			for (int i = 0; i < 180 && hero.Attack.InBattle; i++)
-			{
-				hero.Attack.Update(Frame);
-				foe.Attack.Update(Frame);
-			}
-		}
-
 		private static ItemDescriptor Item (string name) => OverburdenedGame.ItemDatabase.IndexingByName[name];
 
 		[Fact]
@@ -62,26 +36,26 @@ namespace Overburdened.Tests.Items
 			using (GameSession session = new GameSession())
 			{
 				// The slower hero strikes first with the Scarf and twice with a jab: the foe dies unanswered.
-				CreatureComponent hero = CreateCreature(session, 2, 10, 0, 20, 0);
-				CreatureComponent foe = CreateCreature(session, 3, 3, 4, 12, 5);
+				CreatureComponent hero = FightTests.CreateCreature(session, new Point(2, 2), 10, 0, 20, 0);
+				CreatureComponent foe = FightTests.CreateCreature(session, new Point(3, 2), 3, 4, 12, 5);
 				hero.Inventory.Pickup(Item("Scarf"));
 				hero.Inventory.DefaultSkills.Add(new JabItemEventSkill { EventHandled = "Attacking" });
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.False(foe.Health.IsAlive);
 				Assert.Equal(20, hero.Health.Health);
 				hero.Inventory[ItemType.Scarf] = null;
 				Assert.False(hero.Attack.AlwaysInitiate);
 
 				// A miss leaves the foe whole; the foe, now first, strikes and the hero steals half of its own hits.
-				foe = CreateCreature(session, 3, 3, 4, 30, 5);
+				foe = FightTests.CreateCreature(session, new Point(3, 2), 3, 4, 30, 5);
 				hero.Inventory.DefaultSkills.Clear();
 				hero.Inventory.DefaultSkills.Add(new MissItemEventSkill { EventHandled = "Attacking" });
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.Equal(30, foe.Health.Health);
 				Assert.Equal(17, hero.Health.Health);
 				hero.Inventory.DefaultSkills.Clear();
 				hero.Inventory.DefaultSkills.Add(new VampiricItemEventSkill { EventHandled = "InflictDamage", IsPercentage = true, LifeSteal = new Range<int>(50), SpriteEffect = null });
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.Equal(30 - 6, foe.Health.Health);
 				Assert.Equal(17 - 3 + 3, hero.Health.Health);
 
@@ -90,11 +64,11 @@ namespace Overburdened.Tests.Items
 				var composite = new CompositeItemEventSkill { Skills = new[] { dodge } };
 				hero.Inventory.DefaultSkills.Clear();
 				hero.Inventory.DefaultSkills.Add(composite);
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.Equal(17 - 3, hero.Health.Health);
 				Assert.Equal(18, foe.Health.Health);
 				composite.EventHandled = "SufferDamage";
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.Equal(17 - 3, hero.Health.Health);
 
 				// The Amulet brings the dead hero back once with half its health; resurrected, the Bear makes every strike critical.
@@ -103,13 +77,13 @@ namespace Overburdened.Tests.Items
 				hero.Inventory.Pickup(Item("Bear"));
 				hero.Health.Death += (oldHealth, newHealth, difference) => hero.HandleDeath();
 				hero.Health.Health = 1;
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.True(hero.Resurrected);
 				Assert.Equal(0, hero.Counters["AmuletCharges"]);
 				// Half of the 23 health the hero's vitality and items give.
 				Assert.Equal(12, hero.ResurrectHealth);
 				hero.Health.Health = hero.ResurrectHealth;
-				Fight(session, hero, foe);
+				FightTests.Fight(session, hero, foe);
 				Assert.Equal(12 - (2 * 10 - 4), foe.Health.Health);
 			}
 		}
@@ -119,7 +93,7 @@ namespace Overburdened.Tests.Items
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = InventoryTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				DungeonComponent level = dungeon.Dungeon;
 				PlayerComponent player = dungeon.Player;
 				InventoryComponent inventory = player.Creature.Inventory;
@@ -157,7 +131,7 @@ namespace Overburdened.Tests.Items
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = InventoryTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				DungeonComponent level = dungeon.Dungeon;
 				PlayerComponent player = dungeon.Player;
 				CreatureComponent hero = player.Creature;
@@ -168,10 +142,10 @@ namespace Overburdened.Tests.Items
 				inventory.Pickup(Item("Horseshoe"));
 				int gold = player.Gold, speed = hero.Attributes.Speed, luck = hero.Attributes.Luck, attack = hero.Attributes.Attack;
 				var sack = new PickupDescriptor { Name = "Sack", Type = PickupType.Gold, BonusRange = new Range<int>(4) };
-				session.Press(InventoryTests.PlaceBesideTheHero(dungeon, sack, out _), InventoryTests.StepFrames);
+				session.Press(InventoryTests.PlaceBesideTheHero(dungeon, sack, out _), GameSession.StepFrames);
 				Assert.Equal(gold + 6, player.Gold);
-				session.Press(InventoryTests.PlaceBesideTheHero(dungeon, level.PickupDatabase.IndexingByName["Speed Potion"], out _), InventoryTests.StepFrames);
-				session.Press(InventoryTests.PlaceBesideTheHero(dungeon, level.PickupDatabase.IndexingByName["Attack Potion"], out _), InventoryTests.StepFrames);
+				session.Press(InventoryTests.PlaceBesideTheHero(dungeon, level.PickupDatabase.IndexingByName["Speed Potion"], out _), GameSession.StepFrames);
+				session.Press(InventoryTests.PlaceBesideTheHero(dungeon, level.PickupDatabase.IndexingByName["Attack Potion"], out _), GameSession.StepFrames);
 				Assert.Equal(speed + 1, hero.Attributes.Speed);
 				Assert.Equal(luck + 1, hero.Attributes.Luck);
 				Assert.Equal(attack + 1, hero.Attributes.Attack);

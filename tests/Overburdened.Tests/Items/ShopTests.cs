@@ -42,9 +42,9 @@ namespace Overburdened.Tests.Items
 		private static void WalkUpTo (GameSession session, CreatureComponent hero, Point offer)
 		{
 			while (hero.Point.Point.Y > offer.Y)
-				session.Press(Keys.Up, InventoryTests.StepFrames);
+				session.Press(Keys.Up, GameSession.StepFrames);
 			while (hero.Point.Point.X != offer.X)
-				session.Press(hero.Point.Point.X < offer.X ? Keys.Right : Keys.Left, InventoryTests.StepFrames);
+				session.Press(hero.Point.Point.X < offer.X ? Keys.Right : Keys.Left, GameSession.StepFrames);
 		}
 
 		[Fact]
@@ -52,7 +52,7 @@ namespace Overburdened.Tests.Items
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = InventoryTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				GoDownTo(session, dungeon, DungeonType.PickupShop);
 				CreatureComponent hero = dungeon.Player.Creature;
 				var offers = Offers(dungeon.Dungeon);
@@ -69,7 +69,7 @@ namespace Overburdened.Tests.Items
 				Assert.Equal(offers.Keys, Offers(dungeon.Dungeon).Keys);
 
 				dungeon.Player.Gold = cost + 2;
-				session.Press(Keys.Down, InventoryTests.StepFrames);
+				session.Press(Keys.Down, GameSession.StepFrames);
 				WalkUpTo(session, hero, offer.Key);
 				Assert.Equal(2, dungeon.Player.Gold);
 				Assert.Equal(cost, hero.Counters[PickupComponent.CounterKeyShopping]);
@@ -83,10 +83,10 @@ namespace Overburdened.Tests.Items
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = InventoryTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				CreatureComponent hero = dungeon.Player.Creature;
 				ItemDescriptor trousers = dungeon.Dungeon.ItemDatabase.IndexingByName["Trousers"];
-				session.Press(InventoryTests.PlaceItemBesideTheHero(dungeon, trousers), InventoryTests.StepFrames);
+				session.Press(InventoryTests.PlaceItemBesideTheHero(dungeon, trousers), GameSession.StepFrames);
 				Assert.Equal(20, dungeon.Dungeon.ShopCostReducedPercentage);
 
 				// Offers are items, at most one of them dusty; one for a free slot is chosen, and the

@@ -5,12 +5,12 @@ using System.Linq;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
 using Overburdened.Screens;
+using Overburdened.Tests.Progress;
 using Overburdened.Widgets;
 using SolvaRel.Framework;
 using SolvaRel.Services;
 using SolvaRel.Widgets;
 using SolvaRel.Widgets.Common;
-using Steamworks;
 using Xunit;
 
 namespace Overburdened.Tests.Menus
@@ -28,7 +28,7 @@ namespace Overburdened.Tests.Menus
 		/// <summary>Skips the title and opens the main menu with the back control.</summary>
 		private static void OpenMainMenu (GameSession session)
 		{
-			session.Press(Keys.Space, 80);
+			session.EnterTheInn();
 			session.Press(Keys.Escape);
 			Assert.IsType<MainMenuScreen>(Top(session));
 		}
@@ -64,9 +64,9 @@ namespace Overburdened.Tests.Menus
 		}
 
 		/// <summary>The texts shown under a widget.</summary>
-		private static List<string> Texts (Widget root)
+		internal static List<string> Texts (Widget root)
 		{
-			return Find<TextWidget>(root).Select(text => text.Text.ToString()).ToList();
+			return Find<TextWidget>(root).Where(text => text.GraphicSprite != null).Select(text => text.Text.ToString()).ToList();
 		}
 
 		private static List<string> PageB (GameSession session)
@@ -214,12 +214,9 @@ namespace Overburdened.Tests.Menus
 		[Fact]
 		public void TrophiesFromTheStoreShowTheirNameAndDescription ()
 		{
-			SteamAPI.LaunchedByStore = true;
-			SteamAPI.ClientRunning = true;
 			try
 			{
-				Assert.True(SteamService.Instance.Initialize(Program.AppId));
-				using (GameSession session = new GameSession())
+				using (GameSession session = UnlockTests.StartWithTheStoreClient())
 				{
 					OpenProgressEntry(session, 3);
 
@@ -231,9 +228,7 @@ namespace Overburdened.Tests.Menus
 			}
 			finally
 			{
-				SteamService.Instance.Shutdown();
-				SteamAPI.LaunchedByStore = false;
-				SteamAPI.ClientRunning = false;
+				UnlockTests.StopTheStoreClient();
 			}
 		}
 
@@ -278,18 +273,18 @@ namespace Overburdened.Tests.Menus
 		{
 			using (GameSession session = new GameSession())
 			{
-				session.Press(Keys.Space, 80);
-				session.Press(Keys.Down, 16);
+				session.EnterTheInn();
+				session.Press(Keys.Down, GameSession.StepFrames);
 				for (int i = 0; i < 7; i++)
-					session.Press(Keys.Left, 16);
+					session.Press(Keys.Left, GameSession.StepFrames);
 				Assert.IsType<ExitMenuScreen>(Top(session));
 				Assert.Contains("Do you really want to leave?", PageB(session));
 
 				Choose(session, Keys.Down, 1);
 				Assert.IsType<InnPlayScreen>(Top(session));
 
-				session.Press(Keys.Right, 16);
-				session.Press(Keys.Left, 16);
+				session.Press(Keys.Right, GameSession.StepFrames);
+				session.Press(Keys.Left, GameSession.StepFrames);
 				Assert.IsType<ExitMenuScreen>(Top(session));
 				Assert.True(PressUntilExit(session, Keys.Enter));
 			}

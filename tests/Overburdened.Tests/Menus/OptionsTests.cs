@@ -9,25 +9,14 @@ using Microsoft.Xna.Framework.Input;
 using Overburdened.Input;
 using Overburdened.Screens;
 using SolvaRel;
-using SolvaRel.Framework;
 using SolvaRel.Graphics;
 using SolvaRel.Input;
-using SolvaRel.Widgets;
-using SolvaRel.Widgets.Common;
 using Xunit;
 
 namespace Overburdened.Tests.Menus
 {
 	public class OptionsTests
 	{
-		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
-		private const int StepFrames = 16;
-
-		private static void EnterTheInn (GameSession session)
-		{
-			session.Press(Keys.Space, 80);
-		}
-
 		private static void Press (GameSession session, Keys key, int times, int settleFrames = 2)
 		{
 			for (int i = 0; i < times; i++)
@@ -37,7 +26,7 @@ namespace Overburdened.Tests.Menus
 		/// <summary>Inn, back control to the main menu, then its second entry.</summary>
 		private static void OpenOptionsFromTheMainMenu (GameSession session)
 		{
-			EnterTheInn(session);
+			session.EnterTheInn();
 			session.Press(Keys.Escape);
 			session.Press(Keys.Down);
 			session.Press(Keys.Enter);
@@ -54,15 +43,7 @@ namespace Overburdened.Tests.Menus
 		/// <summary>The texts the current screen shows.</summary>
 		private static List<string> Texts (GameSession session)
 		{
-			List<string> texts = new List<string>();
-			session.Game.ScreenManager.CurrentValue.RootWidget.TraverseWidgets((widget, argument, depth) =>
-			{
-				TextWidget text = widget as TextWidget;
-				if (text != null && text.GraphicSprite != null)
-					texts.Add(text.Text.ToString());
-				return TraverseResult.Continue;
-			});
-			return texts;
+			return MenuTests.Texts(session.Game.ScreenManager.CurrentValue.RootWidget);
 		}
 
 		/// <summary>The value Settings.xml holds under the given elements.</summary>
@@ -86,12 +67,12 @@ namespace Overburdened.Tests.Menus
 			{
 				using (GameSession session = new GameSession())
 				{
-					EnterTheInn(session);
+					session.EnterTheInn();
 					// From the start (9, 9) round the old guy to the first book shelf at (4, 1).
-					Press(session, Keys.Left, 4, StepFrames);
-					Press(session, Keys.Up, 7, StepFrames);
-					session.Press(Keys.Left, StepFrames);
-					session.Press(Keys.Up, StepFrames);
+					Press(session, Keys.Left, 4, GameSession.StepFrames);
+					Press(session, Keys.Up, 7, GameSession.StepFrames);
+					session.Press(Keys.Left, GameSession.StepFrames);
+					session.Press(Keys.Up, GameSession.StepFrames);
 					Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
 
 					// The language row; its entries are the system's, then the folders in the order the
@@ -109,7 +90,7 @@ namespace Overburdened.Tests.Menus
 				Settings.Instance.Load();
 				using (GameSession session = new GameSession())
 				{
-					EnterTheInn(session);
+					session.EnterTheInn();
 					session.Press(Keys.Escape);
 					Assert.Contains("Optionen", Texts(session));
 				}
@@ -233,7 +214,7 @@ namespace Overburdened.Tests.Menus
 			{
 				using (GameSession session = new GameSession())
 				{
-					EnterTheInn(session);
+					session.EnterTheInn();
 					Assert.True(session.Game.GraphicsDeviceManager.IsFullScreen);
 
 					session.Frames(1, Keys.LeftAlt, Keys.Enter);
@@ -337,10 +318,10 @@ namespace Overburdened.Tests.Menus
 					Assert.Contains("\"W\"", file);
 					Assert.Contains("\"X\"", file);
 					Point start = inn.Player.Movement.Point;
-					session.Press(Keys.Up, StepFrames);
+					session.Press(Keys.Up, GameSession.StepFrames);
 					Assert.Equal(start, inn.Player.Movement.Point);
-					session.Press(Keys.W, StepFrames);
-					PressButton(session, Buttons.X, StepFrames);
+					session.Press(Keys.W, GameSession.StepFrames);
+					PressButton(session, Buttons.X, GameSession.StepFrames);
 					Assert.Equal(start + new Point(-1, -1), inn.Player.Movement.Point);
 				}
 			}

@@ -10,9 +10,6 @@ namespace Overburdened.Tests.Progress
 {
 	public class FinishedRunTests
 	{
-		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
-		private const int StepFrames = 16;
-
 		private static object Current (GameSession session)
 		{
 			return session.Game.ScreenManager.CurrentValue;
@@ -33,9 +30,9 @@ namespace Overburdened.Tests.Progress
 		{
 			DungeonProfile[] profiles = session.Game.AssetRepository.Load<DungeonProfile[]>(AssetPaths.Entities.DungeonProfilesCsv).Value;
 			profiles[0] = profiles.Last(p => p.LevelType == DungeonType.Boss);
-			session.Press(Keys.Space, 80);
+			session.EnterTheInn();
 			for (int i = 0; i < 3; i++)
-				session.Press(Keys.Up, StepFrames);
+				session.Press(Keys.Up, GameSession.StepFrames);
 			session.Press(Keys.Enter);
 			DungeonPlayScreen dungeon = Assert.IsType<DungeonPlayScreen>(Current(session));
 			FramesUntil(session, 300, () => dungeon.IsInCutScene);
@@ -53,7 +50,7 @@ namespace Overburdened.Tests.Progress
 			dungeon.Buzzard.Creature.Attributes.Attack = 0;
 			dungeon.Buzzard.Creature.Attributes.Speed = 0;
 			for (int i = 0; i < 10 && dungeon.Buzzard != null; i++)
-				session.Press(Keys.Up, StepFrames);
+				session.Press(Keys.Up, GameSession.StepFrames);
 			FramesUntil(session, 300, () => dungeon.IsInCutScene);
 			session.Press(Keys.Escape, 30);
 		}
@@ -78,7 +75,7 @@ namespace Overburdened.Tests.Progress
 				SlayTheBuzzard(session, dungeon);
 
 				// The feather lies where the buzzard fell; after 5 s the buzzard takes the hero over.
-				session.Press(Keys.Up, StepFrames);
+				session.Press(Keys.Up, GameSession.StepFrames);
 				Assert.True(dungeon.IsInCutScene);
 				session.Frames(300);
 				Assert.Equal(new Point(9, 3), dungeon.Buzzard.Creature.Point.Point);
@@ -104,7 +101,7 @@ namespace Overburdened.Tests.Progress
 
 				// From (9, 4) down to the tile at (9, 10).
 				for (int i = 0; i < 6; i++)
-					session.Press(Keys.Down, StepFrames);
+					session.Press(Keys.Down, GameSession.StepFrames);
 				Assert.True(dungeon.IsInCutScene);
 				Assert.True(dungeon.Player.RightChoice);
 
@@ -131,7 +128,7 @@ namespace Overburdened.Tests.Progress
 				DungeonPlayScreen dungeon = EnterTheBossLevel(session);
 				// The buzzard strikes first and fells the hero; the death menu opens 5 s later.
 				for (int i = 0; i < 30 && dungeon.Player.Creature.Health.IsAlive; i++)
-					session.Press(Keys.Up, StepFrames);
+					session.Press(Keys.Up, GameSession.StepFrames);
 				FramesUntil(session, 400, () => Current(session) is DeathMenuScreen);
 				DeathMenuScreen death = Assert.IsType<DeathMenuScreen>(Current(session));
 

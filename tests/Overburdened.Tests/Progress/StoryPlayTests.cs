@@ -7,15 +7,6 @@ namespace Overburdened.Tests.Progress
 {
 	public class StoryPlayTests
 	{
-		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
-		private const int StepFrames = 16;
-
-		private static InnPlayScreen EnterTheInn (GameSession session)
-		{
-			session.Press(Keys.Space, 80);
-			return Assert.IsType<InnPlayScreen>(session.Game.ScreenManager.CurrentValue);
-		}
-
 		/// <summary>The scene shows the buzzard at (9, 5) on the scene map, with no hero in it.</summary>
 		private static StoryPlayScreen AssertTheScenePlays (GameSession session)
 		{
@@ -32,20 +23,20 @@ namespace Overburdened.Tests.Progress
 		{
 			using (GameSession session = new GameSession())
 			{
-				InnPlayScreen inn = EnterTheInn(session);
+				InnPlayScreen inn = session.EnterTheInn();
 
 				// From (9, 9) to the old guy at (4, 5).
 				for (int i = 0; i < 5; i++)
-					session.Press(Keys.Left, StepFrames);
+					session.Press(Keys.Left, GameSession.StepFrames);
 				for (int i = 0; i < 4; i++)
-					session.Press(Keys.Up, StepFrames);
+					session.Press(Keys.Up, GameSession.StepFrames);
 				AssertTheScenePlays(session);
 
 				session.Press(Keys.Escape);
 
 				Assert.Same(inn, session.Game.ScreenManager.CurrentValue);
 				Point standing = inn.Player.Movement.Point;
-				session.Press(Keys.Right, StepFrames);
+				session.Press(Keys.Right, GameSession.StepFrames);
 				Assert.Equal(standing + new Point(1, 0), inn.Player.Movement.Point);
 			}
 		}
@@ -55,7 +46,7 @@ namespace Overburdened.Tests.Progress
 		{
 			using (GameSession session = new GameSession())
 			{
-				EnterTheInn(session);
+				session.EnterTheInn();
 				session.Press(Keys.Escape);
 				MainMenuScreen menu = Assert.IsType<MainMenuScreen>(session.Game.ScreenManager.CurrentValue);
 

@@ -1,9 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Microsoft.Xna.Framework.Input;
 using Overburdened.Components.Items;
-using Overburdened.Screens;
 using SolvaRel.Services;
 using Steamworks;
 using Xunit;
@@ -23,7 +21,7 @@ namespace Overburdened.Tests.Progress
 		/// Starts the game as Program.Main does when the store launched it and its client runs:
 		/// the store check passes and the store service starts before the game.
 		/// </summary>
-		private static GameSession StartWithTheStoreClient ()
+		internal static GameSession StartWithTheStoreClient ()
 		{
 			SteamAPI.LaunchedByStore = true;
 			SteamAPI.ClientRunning = true;
@@ -32,7 +30,7 @@ namespace Overburdened.Tests.Progress
 			return new GameSession();
 		}
 
-		private static void StopTheStoreClient ()
+		internal static void StopTheStoreClient ()
 		{
 			SteamService.Instance.Shutdown();
 			SteamAPI.LaunchedByStore = false;
@@ -52,12 +50,8 @@ namespace Overburdened.Tests.Progress
 				using (GameSession session = StartWithTheStoreClient())
 				{
 					int stored = SteamUserStats.StoreCount;
-					session.Press(Keys.Space, 80);
-					for (int i = 0; i < 3; i++)
-						session.Press(Keys.Up, 16);
-					session.Press(Keys.Enter);
+					session.EnterTheDungeon();
 
-					Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
 					Assert.True(Trophy("ACHIEVEMENT_CAVE_1").Status.IsUnlocked);
 					Assert.Contains("ACHIEVEMENT_CAVE_1", SteamUserStats.Achievements);
 					Assert.True(SteamUserStats.StoreCount > stored);

@@ -16,8 +16,6 @@ namespace Overburdened.Tests.Run
 	/// </summary>
 	public class RunRulesTests
 	{
-		private static readonly Point Start = new Point(3, 2);
-
 		/// <summary>Template cells lie in the map two columns and one row in.</summary>
 		private static Point ToMap (Point templateCell)
 		{
@@ -51,7 +49,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = RunTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				DungeonComponent level = dungeon.Dungeon;
 				DungeonProfile[] profiles = level.Profiles.Value;
 				Assert.Equal(DungeonType.Boss, profiles.Last().LevelType);
@@ -118,13 +116,13 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = RunTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				RunTests.BuildCorridor(session, dungeon);
 				PlayerComponent player = dungeon.Player;
 				player.Creature.Attributes.Attack = 10;
 				player.Creature.Attributes.Speed = 10;
 				player.Creature.Inventory.DefaultSkills.Clear();
-				MonsterComponent skeleton = dungeon.Dungeon.CreateMonster(Start + new Point(1, 0), dungeon.Dungeon.MonsterDatabase.IndexingByName["Skeleton"]);
+				MonsterComponent skeleton = dungeon.Dungeon.CreateMonster(RunTests.East(1), dungeon.Dungeon.MonsterDatabase.IndexingByName["Skeleton"]);
 
 				session.Press(Keys.Right, 30);
 
@@ -150,21 +148,21 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = RunTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				RunTests.BuildCorridor(session, dungeon);
 				PlayerComponent player = dungeon.Player;
-				dungeon.Dungeon.CreateChest(Start + new Point(1, 0), dungeon.Dungeon.ChestDatabase.IndexingByName["Large"]);
+				dungeon.Dungeon.CreateChest(RunTests.East(1), dungeon.Dungeon.ChestDatabase.IndexingByName["Large"]);
 				player.Gold = 3;
 
-				session.Press(Keys.Right, 16);
+				session.Press(Keys.Right, GameSession.StepFrames);
 				Assert.Equal(0, player.Creature.Counters["ChestLarge"]);
 				Assert.Equal(3, player.Gold);
 
 				player.Gold = 4;
-				session.Press(Keys.Right, 16);
+				session.Press(Keys.Right, GameSession.StepFrames);
 				Assert.Equal(1, player.Creature.Counters["ChestLarge"]);
 				Assert.Equal(0, player.Gold);
-				Assert.Equal(Start, player.Creature.Point.Point);
+				Assert.Equal(RunTests.East(0), player.Creature.Point.Point);
 			}
 		}
 
@@ -173,7 +171,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = RunTests.EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				RunTests.BuildCorridor(session, dungeon);
 				CreatureComponent hero = dungeon.Player.Creature;
 				PickupDescriptor poison = new PickupDescriptor
@@ -185,9 +183,9 @@ namespace Overburdened.Tests.Run
 					Misfortune = -1,
 					TypeSwap = new ProbabilitySumList<string> { { "Defense Potion", 1u } },
 				};
-				dungeon.Dungeon.CreatePickup(Start + new Point(1, 0), poison);
+				dungeon.Dungeon.CreatePickup(RunTests.East(1), poison);
 
-				session.Press(Keys.Right, 16);
+				session.Press(Keys.Right, GameSession.StepFrames);
 
 				Assert.Equal(2, hero.Attributes.Defense);
 				Assert.Equal(3, hero.Health.Health);

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
 using Overburdened.Screens;
 using SolvaRel.Assets;
-using SolvaRel.Services;
 using SolvaRel.Utility.Maths;
 using Xunit;
 
@@ -21,26 +20,11 @@ namespace Overburdened.Tests.Run
 	/// </summary>
 	public class RunTests
 	{
-		/// <summary>Frames for one step of the hero (0.2 s) with some to spare.</summary>
-		private const int StepFrames = 16;
-		/// <summary>The black screen on entering from the inn: 0.5 s in, 2.5 s black, 1 s out.</summary>
-		private const int EntryFrames = 250;
 		/// <summary>The black screen between normal levels: 0.5 s in, 2 s black, 1 s out.</summary>
 		private const int LevelFrames = 220;
 		/// <summary>One exchange of blows after a bump.</summary>
 		private const int FightFrames = 60;
 		private static readonly Point Start = new Point(3, 2);
-
-		internal static DungeonPlayScreen EnterTheDungeon (GameSession session, bool nightmare = false)
-		{
-			session.Press(Keys.Space, 80);
-			for (int i = 0; i < 3; i++)
-				session.Press(Keys.Up, StepFrames);
-			if (nightmare)
-				session.Press(Keys.Down);
-			session.Press(Keys.Enter, EntryFrames);
-			return Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
-		}
 
 		/// <summary>Rebuilds the current level from the corridor template.</summary>
 		internal static void BuildCorridor (GameSession session, DungeonPlayScreen dungeon)
@@ -58,7 +42,7 @@ namespace Overburdened.Tests.Run
 		}
 
 		/// <summary>The corridor tile count steps east of the start.</summary>
-		private static Point East (int count)
+		internal static Point East (int count)
 		{
 			return Start + new Point(count, 0);
 		}
@@ -66,7 +50,7 @@ namespace Overburdened.Tests.Run
 		private static void Walk (GameSession session, Keys direction, int steps = 1)
 		{
 			for (int i = 0; i < steps; i++)
-				session.Press(direction, StepFrames);
+				session.Press(direction, GameSession.StepFrames);
 		}
 
 		private static PickupDescriptor Pickup (DungeonPlayScreen dungeon, string name)
@@ -102,7 +86,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				Assert.Equal(0, dungeon.Dungeon.Level);
 				BuildCorridor(session, dungeon);
 
@@ -143,13 +127,10 @@ namespace Overburdened.Tests.Run
 				using (GameSession session = new GameSession())
 				{
 					// Nightmare opens once HardMode is unlocked, as after a finished run.
-					AchievementSystem unlocks = OverburdenedGame.CommonUnlocks;
-					Achievement hardMode = unlocks.First(a => a.Descriptor.ExternalReference == "HardMode");
-					for (int i = 0; i < 100 && !hardMode.Status.IsUnlocked; i++)
-						unlocks.FireEvent(hardMode.Descriptor.EventNames[0]);
+					GameSession.Unlock("HardMode");
 					((InnPlayScreen)session.Game.ScreenManager.GetStateValue(ScreenNames.InnPlay)).Statue.InitializeUnlockState();
 
-					DungeonPlayScreen dungeon = EnterTheDungeon(session, nightmare: true);
+					DungeonPlayScreen dungeon = session.EnterTheDungeon(nightmare: true);
 
 					Assert.True(dungeon.Mode.IsNightmare);
 					Assert.True(dungeon.Dungeon.Mode.IsNightmare);
@@ -173,7 +154,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				BuildCorridor(session, dungeon);
 				PlayerComponent player = dungeon.Player;
 				MonsterComponent rat = dungeon.Dungeon.CreateMonster(East(1), dungeon.Dungeon.MonsterDatabase.IndexingByName["Rat"]);
@@ -209,7 +190,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				BuildCorridor(session, dungeon);
 				PlayerComponent player = dungeon.Player;
 				CreatureComponent hero = player.Creature;
@@ -258,7 +239,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				DungeonComponent firstRun = dungeon.Dungeon;
 
 				session.Press(Keys.Escape);
@@ -281,7 +262,7 @@ namespace Overburdened.Tests.Run
 				// Restart: a new run, through the inn.
 				session.Press(Keys.Down);
 				session.Press(Keys.Down);
-				session.Press(Keys.Enter, EntryFrames);
+				session.Press(Keys.Enter, GameSession.EntryFrames);
 				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
 				Assert.NotSame(firstRun, dungeon.Dungeon);
 				Assert.Equal(0, dungeon.Dungeon.Level);
@@ -292,7 +273,7 @@ namespace Overburdened.Tests.Run
 				session.Press(Keys.Enter, 80);
 				InnPlayScreen inn = Assert.IsType<InnPlayScreen>(session.Game.ScreenManager.CurrentValue);
 				Point start = inn.Player.Movement.Point;
-				session.Press(Keys.Left, StepFrames);
+				session.Press(Keys.Left, GameSession.StepFrames);
 				Assert.Equal(start + new Point(-1, 0), inn.Player.Movement.Point);
 			}
 		}
@@ -302,7 +283,7 @@ namespace Overburdened.Tests.Run
 		{
 			using (GameSession session = new GameSession())
 			{
-				DungeonPlayScreen dungeon = EnterTheDungeon(session);
+				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				BuildCorridor(session, dungeon);
 				PlayerComponent player = dungeon.Player;
 				dungeon.Dungeon.CreatePickup(East(1), Poison(toxic: true, damage: 5));
@@ -321,7 +302,7 @@ namespace Overburdened.Tests.Run
 				session.Frames(4 * 60);
 				Assert.IsType<DeathMenuScreen>(session.Game.ScreenManager.CurrentValue);
 
-				session.Press(Keys.Enter, EntryFrames);
+				session.Press(Keys.Enter, GameSession.EntryFrames);
 				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
 				Assert.NotSame(player, dungeon.Player);
 				Assert.False(dungeon.Player.IsStayingDead);
