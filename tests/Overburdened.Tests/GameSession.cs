@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
+using Overburdened.Components.Items.Skills;
 using Overburdened.Input;
 using Overburdened.Screens;
 using SolvaRel.Input;
@@ -153,6 +154,9 @@ namespace Overburdened.Tests
 				// The game's audio categories hang off the engine's static root, so the next game
 				// finds it as in a new process.
 				AudioSystem.RootCategory.SubCategories.Clear();
+				// The two skills count their holders in statics, which a new process starts at zero.
+				foreach (Type skill in new[] { typeof(MonsterHealthBarItemEventSkill), typeof(PhaseThroughWallsItemEventSkill) })
+					skill.GetField("counter", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 			}
 		}
 	}
