@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
@@ -11,6 +12,7 @@ using Overburdened.Screens;
 using SolvaRel.Input;
 using SolvaRel.Services;
 using SolvaRel.Sound;
+using SolvaRel.Widgets;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -76,6 +78,15 @@ namespace Overburdened.Tests
 			return Path.Combine(AppContext.BaseDirectory, name);
 		}
 
+		/// <summary>The Data/ folder beside the calling test's source file.</summary>
+		public static string DataFolder ([CallerFilePath] string file = "")
+		{
+			return Path.Combine(Path.GetDirectoryName(file), "Data");
+		}
+
+		/// <summary>The screen on top of the screen manager's stack.</summary>
+		public Screen Screen => Game.ScreenManager.CurrentValue;
+
 		/// <summary>Runs frames with the given keys held.</summary>
 		public void Frames (int count, params Keys[] held)
 		{
@@ -98,11 +109,41 @@ namespace Overburdened.Tests
 			Frames(settleFrames);
 		}
 
+		/// <summary>Runs frames until the condition holds, for at most the given count.</summary>
+		public void FramesUntil (int count, Func<bool> condition)
+		{
+			for (int i = 0; i < count && !condition(); i++)
+				Frames(1);
+		}
+
+		/// <summary>Moves the hero the given number of steps, each pressed and given time to end.</summary>
+		public void Walk (Keys direction, int steps = 1)
+		{
+			for (int i = 0; i < steps; i++)
+				Press(direction, StepFrames);
+		}
+
+		/// <summary>Moves the focus by the given key presses and selects the entry.</summary>
+		public void Choose (Keys direction, int steps)
+		{
+			for (int i = 0; i < steps; i++)
+				Press(direction);
+			Press(Keys.Enter);
+		}
+
 		/// <summary>Skips the title with a key and waits for its 1 s fade to end.</summary>
 		public InnPlayScreen EnterTheInn ()
 		{
 			Press(Keys.Space, 80);
 			return Assert.IsType<InnPlayScreen>(Game.ScreenManager.CurrentValue);
+		}
+
+		/// <summary>Skips the title and opens the main menu with the back control.</summary>
+		public void OpenMainMenu ()
+		{
+			EnterTheInn();
+			Press(Keys.Escape);
+			Assert.IsType<MainMenuScreen>(Screen);
 		}
 
 		/// <summary>
@@ -112,8 +153,7 @@ namespace Overburdened.Tests
 		public DungeonPlayScreen EnterTheDungeon (bool nightmare = false)
 		{
 			EnterTheInn();
-			for (int i = 0; i < 3; i++)
-				Press(Keys.Up, StepFrames);
+			Walk(Keys.Up, 3);
 			if (nightmare)
 				Press(Keys.Down);
 			Press(Keys.Enter, EntryFrames);

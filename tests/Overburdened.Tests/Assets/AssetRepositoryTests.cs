@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using SolvaRel.Assets;
 using SolvaRel.Assets.Loaders;
 using SolvaRel.Utility.Maths;
@@ -12,12 +10,7 @@ namespace Overburdened.Tests.Assets
 {
 	public sealed class AssetRepositoryTests : IDisposable
 	{
-		private readonly AssetRepository assets = new AssetRepository(DataFolder());
-
-		private static string DataFolder ([CallerFilePath] string file = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(file), "Data");
-		}
+		private readonly AssetRepository assets = new AssetRepository(GameSession.DataFolder());
 
 		public void Dispose ()
 		{

@@ -39,8 +39,7 @@ namespace Overburdened.Tests.Diagnostics
 			{
 				session.EnterTheInn();
 				session.Game.StartRecording();
-				for (int i = 0; i < 3; i++)
-					session.Press(Keys.Up, GameSession.StepFrames);
+				session.Walk(Keys.Up, 3);
 				// The dungeon is laid out from the random numbers; the hero starts where they say.
 				session.Press(Keys.Enter, 120);
 				session.Press(Keys.Right, GameSession.StepFrames);

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using SolvaRel.Assets;
 using SolvaRel.Graphics;
@@ -22,13 +20,8 @@ namespace Overburdened.Tests.Graphics
 		{
 			game = new SolvaRel.Game();
 			game.RunOneFrame();
-			assets = new AssetRepository(DataFolder());
+			assets = new AssetRepository(GameSession.DataFolder());
 			sheet = assets.Load<SpriteSheet>("Sheet.xml");
-		}
-
-		private static string DataFolder ([CallerFilePath] string file = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(file), "Data");
 		}
 
 		public void Dispose ()

@@ -9,11 +9,6 @@ namespace Overburdened.Tests.Inn
 {
 	public class InnPlayScreenTests
 	{
-		private static void Step (GameSession session, Keys direction)
-		{
-			session.Press(direction, GameSession.StepFrames);
-		}
-
 		[Fact]
 		public void TheTitleGivesWayToTheInnWhereTheHeroWalks ()
 		{
@@ -24,7 +19,7 @@ namespace Overburdened.Tests.Inn
 				InnPlayScreen inn = session.EnterTheInn();
 
 				Point start = inn.Player.Movement.Point;
-				Step(session, Keys.Left);
+				session.Walk(Keys.Left);
 				Assert.Equal(start + new Point(-1, 0), inn.Player.Movement.Point);
 			}
 		}
@@ -36,8 +31,7 @@ namespace Overburdened.Tests.Inn
 			{
 				session.EnterTheInn();
 
-				for (int i = 0; i < 3; i++)
-					Step(session, Keys.Up);
+				session.Walk(Keys.Up, 3);
 				Assert.IsType<StartMenuScreen>(session.Game.ScreenManager.CurrentValue);
 
 				session.Press(Keys.Enter);
@@ -65,11 +59,11 @@ namespace Overburdened.Tests.Inn
 				using (GameSession session = new GameSession())
 				{
 					InnPlayScreen inn = session.EnterTheInn();
-					Step(session, Keys.Right);
-					Step(session, Keys.Right);
+					session.Walk(Keys.Right);
+					session.Walk(Keys.Right);
 					Assert.Equal(DungeonMode.Normal, inn.Statue.Mode);
 
-					Step(session, Keys.Right);
+					session.Walk(Keys.Right);
 
 					Assert.Equal(DungeonMode.Nightmare, inn.Statue.Mode);
 					Assert.Equal(new Point(11, 9), inn.Player.Movement.Point);

@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework.Input;
 using SolvaRel.Assets;
 using SolvaRel.Input;
@@ -14,15 +12,10 @@ namespace Overburdened.Tests.Input
 	/// </summary>
 	public sealed class ControlTests : IDisposable
 	{
-		private readonly AssetRepository assets = new AssetRepository(DataFolder());
+		private readonly AssetRepository assets = new AssetRepository(GameSession.DataFolder());
 		private readonly KeyboardDevice keyboard = new KeyboardDevice();
 		private readonly MouseDevice mouse = new MouseDevice();
 		private readonly GamePadDevice gamePad = new GamePadDevice();
-
-		private static string DataFolder ([CallerFilePath] string file = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(file), "Data");
-		}
 
 		public void Dispose ()
 		{

@@ -26,9 +26,8 @@ namespace Overburdened.Tests.Items
 				{
 					// From the hero's start (9, 9) round the statue onto the treasury at (15, 9).
 					session.EnterTheInn();
-					session.Press(Keys.Down, GameSession.StepFrames);
-					for (int i = 0; i < 6; i++)
-						session.Press(Keys.Right, GameSession.StepFrames);
+					session.Walk(Keys.Down);
+					session.Walk(Keys.Right, 6);
 					session.Press(Keys.Up, GameSession.EntryFrames);
 					DungeonPlayScreen dungeon = Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
 					Assert.True(dungeon.Mode.IsTreasury);

@@ -20,34 +20,13 @@ namespace Overburdened.Tests.Menus
 		/// <summary>Main menu rows: Start, Options, Help, Story, Progress, Credits, Exit.</summary>
 		private const int HelpRow = 2, ProgressRow = 4, CreditsRow = 5;
 
-		private static Screen Top (GameSession session)
-		{
-			return session.Game.ScreenManager.CurrentValue;
-		}
-
-		/// <summary>Skips the title and opens the main menu with the back control.</summary>
-		private static void OpenMainMenu (GameSession session)
-		{
-			session.EnterTheInn();
-			session.Press(Keys.Escape);
-			Assert.IsType<MainMenuScreen>(Top(session));
-		}
-
-		/// <summary>Moves the focus by the given key presses and selects the entry.</summary>
-		private static void Choose (GameSession session, Keys direction, int steps)
-		{
-			for (int i = 0; i < steps; i++)
-				session.Press(direction);
-			session.Press(Keys.Enter);
-		}
-
 		/// <summary>Opens Progress from the main menu and one of its entries, counted up from Back.</summary>
 		private static void OpenProgressEntry (GameSession session, int rowsAboveBack)
 		{
-			OpenMainMenu(session);
-			Choose(session, Keys.Down, ProgressRow);
-			Assert.IsType<ProgressMenuScreen>(Top(session));
-			Choose(session, Keys.Up, rowsAboveBack);
+			session.OpenMainMenu();
+			session.Choose(Keys.Down, ProgressRow);
+			Assert.IsType<ProgressMenuScreen>(session.Screen);
+			session.Choose(Keys.Up, rowsAboveBack);
 		}
 
 		/// <summary>The widgets of a kind under a widget, in drawing order.</summary>
@@ -71,7 +50,7 @@ namespace Overburdened.Tests.Menus
 
 		private static List<string> PageB (GameSession session)
 		{
-			return Texts(((MenuScreen)Top(session)).BookWidget.PageB);
+			return Texts(((MenuScreen)session.Screen).BookWidget.PageB);
 		}
 
 		/// <summary>
@@ -83,8 +62,7 @@ namespace Overburdened.Tests.Menus
 			bool exiting = false;
 			session.Game.Exiting += (sender, args) => exiting = true;
 			session.Frames(1, key);
-			for (int i = 0; i < 10 && !exiting; i++)
-				session.Frames(1);
+			session.FramesUntil(10, () => exiting);
 			return exiting;
 		}
 
@@ -93,18 +71,18 @@ namespace Overburdened.Tests.Menus
 		{
 			using (GameSession session = new GameSession())
 			{
-				OpenMainMenu(session);
+				session.OpenMainMenu();
 				Assert.Contains("Go down into the dungeon.", PageB(session));
 
 				session.Press(Keys.Down);
 				Assert.Contains("Change controls, graphics, audio and language.", PageB(session));
 				session.Press(Keys.Enter);
-				Assert.IsType<OptionsMenuScreen>(Top(session));
+				Assert.IsType<OptionsMenuScreen>(session.Screen);
 
 				session.Press(Keys.Escape);
-				Assert.IsType<MainMenuScreen>(Top(session));
+				Assert.IsType<MainMenuScreen>(session.Screen);
 				session.Press(Keys.Escape);
-				Assert.IsType<InnPlayScreen>(Top(session));
+				Assert.IsType<InnPlayScreen>(session.Screen);
 			}
 		}
 
@@ -113,20 +91,20 @@ namespace Overburdened.Tests.Menus
 		{
 			using (GameSession session = new GameSession())
 			{
-				OpenMainMenu(session);
-				Choose(session, Keys.Down, HelpRow);
-				Assert.IsType<HelpMenuScreen>(Top(session));
+				session.OpenMainMenu();
+				session.Choose(Keys.Down, HelpRow);
+				Assert.IsType<HelpMenuScreen>(session.Screen);
 
-				Choose(session, Keys.Up, 4);
-				Assert.IsType<HelpDungeonMenuScreen>(Top(session));
+				session.Choose(Keys.Up, 4);
+				Assert.IsType<HelpDungeonMenuScreen>(session.Screen);
 				session.Press(Keys.Up);
 				session.Press(Keys.Up);
 				session.Press(Keys.Up);
 				Assert.Contains(PageB(session), text => text.Contains("chest", StringComparison.OrdinalIgnoreCase));
 
 				session.Press(Keys.Escape);
-				Choose(session, Keys.Down, 1);
-				Assert.IsType<HelpPlayerMenuScreen>(Top(session));
+				session.Choose(Keys.Down, 1);
+				Assert.IsType<HelpPlayerMenuScreen>(session.Screen);
 				for (int i = 0; i < 4; i++)
 					session.Press(Keys.Up);
 				Assert.Contains("Artifacts come in four power levels:", PageB(session));
@@ -153,15 +131,14 @@ namespace Overburdened.Tests.Menus
 			{
 				using (GameSession session = new GameSession())
 				{
-					OpenMainMenu(session);
-					Choose(session, Keys.Down, CreditsRow);
-					Assert.IsType<CreditsMenuScreen>(Top(session));
+					session.OpenMainMenu();
+					session.Choose(Keys.Down, CreditsRow);
+					Assert.IsType<CreditsMenuScreen>(session.Screen);
 					Assert.Contains("The Overburdened Team", PageB(session));
 
-					Choose(session, Keys.Up, 4);
+					session.Choose(Keys.Up, 4);
 
-					for (int i = 0; i < 100 && !File.Exists(opened); i++)
-						session.Frames(1);
+					session.FramesUntil(100, () => File.Exists(opened));
 					Assert.Equal("https://www.youtube.com/channel/example-channel", File.ReadAllText(opened).Trim());
 				}
 			}
@@ -182,14 +159,14 @@ namespace Overburdened.Tests.Menus
 				try
 				{
 					OpenProgressEntry(session, 4);
-					HallOfFameMenuScreen hallOfFame = Assert.IsType<HallOfFameMenuScreen>(Top(session));
+					HallOfFameMenuScreen hallOfFame = Assert.IsType<HallOfFameMenuScreen>(session.Screen);
 					List<string> entries = Texts(hallOfFame.BookWidget.PageA);
 					Assert.Contains("Tester", entries);
 					Assert.Equal(4, entries.Count(text => text == "- empty -"));
 
-					Choose(session, Keys.Up, 5);
+					session.Choose(Keys.Up, 5);
 
-					StatsMenuScreen stats = Assert.IsType<StatsMenuScreen>(Top(session));
+					StatsMenuScreen stats = Assert.IsType<StatsMenuScreen>(session.Screen);
 					Assert.Same(run, stats.Statistics);
 				}
 				finally
@@ -206,7 +183,7 @@ namespace Overburdened.Tests.Menus
 			{
 				OpenProgressEntry(session, 3);
 
-				TrophiesMenuScreen trophies = Assert.IsType<TrophiesMenuScreen>(Top(session));
+				TrophiesMenuScreen trophies = Assert.IsType<TrophiesMenuScreen>(session.Screen);
 				Assert.Empty(Find<TrophyWidget>(trophies.BookWidget.PageA));
 			}
 		}
@@ -220,7 +197,7 @@ namespace Overburdened.Tests.Menus
 				{
 					OpenProgressEntry(session, 3);
 
-					Assert.IsType<TrophiesMenuScreen>(Top(session));
+					Assert.IsType<TrophiesMenuScreen>(session.Screen);
 					Assert.Contains("Into the Dark", PageB(session));
 					session.Press(Keys.Right);
 					Assert.Contains("Into the Nightmare", PageB(session));
@@ -243,7 +220,7 @@ namespace Overburdened.Tests.Menus
 
 				OpenProgressEntry(session, 2);
 
-				Assert.IsType<MonsterLogMenuScreen>(Top(session));
+				Assert.IsType<MonsterLogMenuScreen>(session.Screen);
 				string name = FallbackStringTable.Load(session.Game.AssetRepository, "Monsters.resx")
 					.GetString(OverburdenedGame.MonsterDatabase.IndexingByName[first.Descriptor.ExternalReference].NameKey);
 				Assert.Contains(name, PageB(session));
@@ -261,7 +238,7 @@ namespace Overburdened.Tests.Menus
 
 				OpenProgressEntry(session, 1);
 
-				Assert.IsType<ItemLogMenuScreen>(Top(session));
+				Assert.IsType<ItemLogMenuScreen>(session.Screen);
 				string description = FallbackStringTable.Load(session.Game.AssetRepository, "Items.resx")
 					.GetString(OverburdenedGame.ItemDatabase.IndexingByName[first.Descriptor.ExternalReference].LongDescription);
 				Assert.Contains(description, PageB(session));
@@ -274,18 +251,17 @@ namespace Overburdened.Tests.Menus
 			using (GameSession session = new GameSession())
 			{
 				session.EnterTheInn();
-				session.Press(Keys.Down, GameSession.StepFrames);
-				for (int i = 0; i < 7; i++)
-					session.Press(Keys.Left, GameSession.StepFrames);
-				Assert.IsType<ExitMenuScreen>(Top(session));
+				session.Walk(Keys.Down);
+				session.Walk(Keys.Left, 7);
+				Assert.IsType<ExitMenuScreen>(session.Screen);
 				Assert.Contains("Do you really want to leave?", PageB(session));
 
-				Choose(session, Keys.Down, 1);
-				Assert.IsType<InnPlayScreen>(Top(session));
+				session.Choose(Keys.Down, 1);
+				Assert.IsType<InnPlayScreen>(session.Screen);
 
-				session.Press(Keys.Right, GameSession.StepFrames);
-				session.Press(Keys.Left, GameSession.StepFrames);
-				Assert.IsType<ExitMenuScreen>(Top(session));
+				session.Walk(Keys.Right);
+				session.Walk(Keys.Left);
+				Assert.IsType<ExitMenuScreen>(session.Screen);
 				Assert.True(PressUntilExit(session, Keys.Enter));
 			}
 		}
@@ -295,7 +271,7 @@ namespace Overburdened.Tests.Menus
 		{
 			using (GameSession session = new GameSession())
 			{
-				OpenMainMenu(session);
+				session.OpenMainMenu();
 				Assert.True(PressUntilExit(session, Keys.F10));
 			}
 		}

@@ -17,27 +17,22 @@ namespace Overburdened.Tests.Menus
 {
 	public class OptionsTests
 	{
-		private static void Press (GameSession session, Keys key, int times, int settleFrames = 2)
+		private static void Press (GameSession session, Keys key, int times)
 		{
 			for (int i = 0; i < times; i++)
-				session.Press(key, settleFrames);
+				session.Press(key);
 		}
 
-		/// <summary>Inn, back control to the main menu, then its second entry.</summary>
-		private static void OpenOptionsFromTheMainMenu (GameSession session)
-		{
-			session.EnterTheInn();
-			session.Press(Keys.Escape);
-			session.Press(Keys.Down);
-			session.Press(Keys.Enter);
-			Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
-		}
-
-		/// <summary>Options rows: Controls, Graphics, Audio, Language, Back; focus starts on Back.</summary>
+		/// <summary>
+		/// Inn, back control to the main menu, then its second entry, and the options row counted
+		/// up from Back. Rows: Controls, Graphics, Audio, Language, Back; focus starts on Back.
+		/// </summary>
 		private static void OpenOptionsRow (GameSession session, int rowsAboveBack)
 		{
-			Press(session, Keys.Up, rowsAboveBack);
-			session.Press(Keys.Enter);
+			session.OpenMainMenu();
+			session.Choose(Keys.Down, 1);
+			Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+			session.Choose(Keys.Up, rowsAboveBack);
 		}
 
 		/// <summary>The texts the current screen shows.</summary>
@@ -69,10 +64,10 @@ namespace Overburdened.Tests.Menus
 				{
 					session.EnterTheInn();
 					// From the start (9, 9) round the old guy to the first book shelf at (4, 1).
-					Press(session, Keys.Left, 4, GameSession.StepFrames);
-					Press(session, Keys.Up, 7, GameSession.StepFrames);
-					session.Press(Keys.Left, GameSession.StepFrames);
-					session.Press(Keys.Up, GameSession.StepFrames);
+					session.Walk(Keys.Left, 4);
+					session.Walk(Keys.Up, 7);
+					session.Walk(Keys.Left);
+					session.Walk(Keys.Up);
 					Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
 
 					// The language row; its entries are the system's, then the folders in the order the
@@ -169,7 +164,6 @@ namespace Overburdened.Tests.Menus
 			{
 				try
 				{
-					OpenOptionsFromTheMainMenu(session);
 					OpenOptionsRow(session, 3);
 					Assert.IsType<GraphicsMenuScreen>(session.Game.ScreenManager.CurrentValue);
 					// Rows: screen mode, scale mode, window size, screen shake, back. The first start
@@ -244,7 +238,6 @@ namespace Overburdened.Tests.Menus
 			{
 				using (GameSession session = new GameSession())
 				{
-					OpenOptionsFromTheMainMenu(session);
 					OpenOptionsRow(session, 2);
 					Assert.IsType<AudioMenuScreen>(session.Game.ScreenManager.CurrentValue);
 
@@ -292,7 +285,6 @@ namespace Overburdened.Tests.Menus
 		/// <summary>Options, Controls; rows: reset, inventory, up, down, left, right, back.</summary>
 		private static void OpenControls (GameSession session)
 		{
-			OpenOptionsFromTheMainMenu(session);
 			OpenOptionsRow(session, 4);
 			Assert.IsType<ControlsMenuScreen>(session.Game.ScreenManager.CurrentValue);
 		}

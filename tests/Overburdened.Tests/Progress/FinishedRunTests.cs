@@ -10,18 +10,6 @@ namespace Overburdened.Tests.Progress
 {
 	public class FinishedRunTests
 	{
-		private static object Current (GameSession session)
-		{
-			return session.Game.ScreenManager.CurrentValue;
-		}
-
-		/// <summary>Runs frames until the condition holds, for at most the given count.</summary>
-		private static void FramesUntil (GameSession session, int count, System.Func<bool> condition)
-		{
-			for (int i = 0; i < count && !condition(); i++)
-				session.Frames(1);
-		}
-
 		/// <summary>
 		/// Takes the trap door with the profiles' boss level made the first level, and skips the
 		/// boss intro. The hero starts at (9, 9), below the buzzard at (9, 3).
@@ -31,11 +19,10 @@ namespace Overburdened.Tests.Progress
 			DungeonProfile[] profiles = session.Game.AssetRepository.Load<DungeonProfile[]>(AssetPaths.Entities.DungeonProfilesCsv).Value;
 			profiles[0] = profiles.Last(p => p.LevelType == DungeonType.Boss);
 			session.EnterTheInn();
-			for (int i = 0; i < 3; i++)
-				session.Press(Keys.Up, GameSession.StepFrames);
+			session.Walk(Keys.Up, 3);
 			session.Press(Keys.Enter);
-			DungeonPlayScreen dungeon = Assert.IsType<DungeonPlayScreen>(Current(session));
-			FramesUntil(session, 300, () => dungeon.IsInCutScene);
+			DungeonPlayScreen dungeon = Assert.IsType<DungeonPlayScreen>(session.Screen);
+			session.FramesUntil(300, () => dungeon.IsInCutScene);
 			session.Press(Keys.Escape);
 			return dungeon;
 		}
@@ -51,17 +38,17 @@ namespace Overburdened.Tests.Progress
 			dungeon.Buzzard.Creature.Attributes.Speed = 0;
 			for (int i = 0; i < 10 && dungeon.Buzzard != null; i++)
 				session.Press(Keys.Up, GameSession.StepFrames);
-			FramesUntil(session, 300, () => dungeon.IsInCutScene);
+			session.FramesUntil(300, () => dungeon.IsInCutScene);
 			session.Press(Keys.Escape, 30);
 		}
 
 		/// <summary>After the 2 s the credits wait for, a key gives way to the finished menu.</summary>
 		private static FinishedMenuScreen SkipTheCredits (GameSession session)
 		{
-			Assert.IsType<FinishedCreditsMenuScreen>(Current(session));
+			Assert.IsType<FinishedCreditsMenuScreen>(session.Screen);
 			session.Frames(130);
 			session.Press(Keys.Space);
-			return Assert.IsType<FinishedMenuScreen>(Current(session));
+			return Assert.IsType<FinishedMenuScreen>(session.Screen);
 		}
 
 		[Fact]
@@ -100,8 +87,7 @@ namespace Overburdened.Tests.Progress
 				SlayTheBuzzard(session, dungeon);
 
 				// From (9, 4) down to the tile at (9, 10).
-				for (int i = 0; i < 6; i++)
-					session.Press(Keys.Down, GameSession.StepFrames);
+				session.Walk(Keys.Down, 6);
 				Assert.True(dungeon.IsInCutScene);
 				Assert.True(dungeon.Player.RightChoice);
 
@@ -112,7 +98,7 @@ namespace Overburdened.Tests.Progress
 				session.Press(Keys.Up);
 				session.Press(Keys.Enter);
 
-				StatsMenuScreen stats = Assert.IsType<StatsMenuScreen>(Current(session));
+				StatsMenuScreen stats = Assert.IsType<StatsMenuScreen>(session.Screen);
 				Assert.True(stats.Statistics.WasAlive);
 				Assert.True(stats.Statistics.RightChoice);
 				Assert.Equal(1, stats.Statistics.Kills);
@@ -129,24 +115,24 @@ namespace Overburdened.Tests.Progress
 				// The buzzard strikes first and fells the hero; the death menu opens 5 s later.
 				for (int i = 0; i < 30 && dungeon.Player.Creature.Health.IsAlive; i++)
 					session.Press(Keys.Up, GameSession.StepFrames);
-				FramesUntil(session, 400, () => Current(session) is DeathMenuScreen);
-				DeathMenuScreen death = Assert.IsType<DeathMenuScreen>(Current(session));
+				session.FramesUntil(400, () => session.Screen is DeathMenuScreen);
+				DeathMenuScreen death = Assert.IsType<DeathMenuScreen>(session.Screen);
 
 				// Retry, Stats, Immortalize; in the hall of fame Back has the focus, below the five
 				// slots, so four steps up reach the second slot.
 				session.Press(Keys.Down);
 				session.Press(Keys.Down);
 				session.Press(Keys.Enter);
-				Assert.IsType<HallOfFameMenuScreen>(Current(session));
+				Assert.IsType<HallOfFameMenuScreen>(session.Screen);
 				for (int i = 0; i < 4; i++)
 					session.Press(Keys.Up);
 				session.Press(Keys.Enter);
-				Assert.IsType<ImmortalizeMenuScreen>(Current(session));
+				Assert.IsType<ImmortalizeMenuScreen>(session.Screen);
 				foreach (Keys key in new[] { Keys.H, Keys.E, Keys.R, Keys.O, Keys.Back, Keys.O })
 					session.Press(key);
 				session.Press(Keys.Enter);
 
-				Assert.Same(death, Current(session));
+				Assert.Same(death, session.Screen);
 				string hallOfFame = File.ReadAllText(GameSession.DataFile(HallOfFame.FileName));
 				Assert.Contains("<Name>hero</Name>", hallOfFame);
 				Assert.Contains("<Index>1</Index>", hallOfFame);

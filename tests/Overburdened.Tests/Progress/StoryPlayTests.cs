@@ -26,10 +26,8 @@ namespace Overburdened.Tests.Progress
 				InnPlayScreen inn = session.EnterTheInn();
 
 				// From (9, 9) to the old guy at (4, 5).
-				for (int i = 0; i < 5; i++)
-					session.Press(Keys.Left, GameSession.StepFrames);
-				for (int i = 0; i < 4; i++)
-					session.Press(Keys.Up, GameSession.StepFrames);
+				session.Walk(Keys.Left, 5);
+				session.Walk(Keys.Up, 4);
 				AssertTheScenePlays(session);
 
 				session.Press(Keys.Escape);

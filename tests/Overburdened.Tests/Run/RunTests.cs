@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
@@ -29,28 +28,17 @@ namespace Overburdened.Tests.Run
 		/// <summary>Rebuilds the current level from the corridor template.</summary>
 		internal static void BuildCorridor (GameSession session, DungeonPlayScreen dungeon)
 		{
-			using (AssetRepository data = new AssetRepository(DataFolder()))
+			using (AssetRepository data = new AssetRepository(GameSession.DataFolder()))
 			{
 				DungeonProfile profile = new DungeonProfile { DungeonSetAssetName = AssetPaths.Graphics.Dungeon1Xml, LevelType = DungeonType.Diagnostic };
 				dungeon.Generator.Generate(session.Game.AssetRepository, data.Load<DungeonTemplate>("Corridor.tmx").Value, profile);
 			}
 		}
 
-		internal static string DataFolder ([CallerFilePath] string file = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(file), "Data");
-		}
-
 		/// <summary>The corridor tile count steps east of the start.</summary>
 		internal static Point East (int count)
 		{
 			return Start + new Point(count, 0);
-		}
-
-		private static void Walk (GameSession session, Keys direction, int steps = 1)
-		{
-			for (int i = 0; i < steps; i++)
-				session.Press(direction, GameSession.StepFrames);
 		}
 
 		private static PickupDescriptor Pickup (DungeonPlayScreen dungeon, string name)
@@ -90,14 +78,14 @@ namespace Overburdened.Tests.Run
 				Assert.Equal(0, dungeon.Dungeon.Level);
 				BuildCorridor(session, dungeon);
 
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
 				// Into the corridor wall: the hero bumps it and stays.
-				Walk(session, Keys.Up);
+				session.Walk(Keys.Up);
 				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
 
-				Walk(session, Keys.Left);
-				Walk(session, Keys.Down, 2);
+				session.Walk(Keys.Left);
+				session.Walk(Keys.Down, 2);
 				session.Frames(LevelFrames);
 
 				// The next level of DungeonProfiles.csv is built from a template of Dungeons/.
@@ -109,7 +97,7 @@ namespace Overburdened.Tests.Run
 				Assert.Contains(dungeon.Dungeon.Monsters, monster => monster.Descriptor != null);
 
 				BuildCorridor(session, dungeon);
-				Walk(session, Keys.Down, 2);
+				session.Walk(Keys.Down, 2);
 				// The shop follows with the short fade; its keeper greets the hero.
 				session.Frames(LevelFrames);
 				Assert.Equal(DungeonType.PickupShop, dungeon.Dungeon.CurrentProfile.LevelType);
@@ -139,7 +127,7 @@ namespace Overburdened.Tests.Run
 					Assert.Equal(2, dungeon.Player.Creature.Health.Health);
 
 					BuildCorridor(session, dungeon);
-					Walk(session, Keys.Right, 2);
+					session.Walk(Keys.Right, 2);
 					Assert.Equal(East(2), dungeon.Player.Creature.Point.Point);
 				}
 			}
@@ -180,7 +168,7 @@ namespace Overburdened.Tests.Run
 				Assert.Null(dungeon.Dungeon.Entities[East(1)]);
 				Assert.Equal(1, player.Creature.Counters["MonsterRat"]);
 				Assert.InRange(player.Gold, 1, 3);
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				Assert.Equal(East(1), player.Creature.Point.Point);
 			}
 		}
@@ -203,29 +191,29 @@ namespace Overburdened.Tests.Run
 				level.CreatePickup(East(6), Poison(toxic: true));
 				level.CreateChest(East(7), level.ChestDatabase.IndexingByName["Small"]);
 
-				Walk(session, Keys.Right, 2);
+				session.Walk(Keys.Right, 2);
 				Assert.InRange(player.Gold, 3, 6);
 				Assert.Equal(2, hero.Attributes.Attack);
 
-				Walk(session, Keys.Right, 2);
+				session.Walk(Keys.Right, 2);
 				Assert.Equal(4, hero.Health.MaxHealth);
 				Assert.Equal(4, hero.Health.Health);
 				Assert.Equal(1, hero.Counters["Pickup Health Potion"]);
 
 				// Hallucinating: a fright the first time, and fake monsters on the next level.
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				Assert.Equal(1, player.HallucinationsToCreate);
 				Assert.NotEqual(0, dungeon.SpeechBubbles.Count);
 				Assert.Equal(4, hero.Health.Health);
 
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				Assert.Equal(3, hero.Health.Health);
 				Assert.Equal(East(6), hero.Point.Point);
 				Assert.DoesNotContain(level.Entities, entity => entity != null && entity.Name == PickupComponent.EntityName);
 
 				// Bumping the chest pays its price and puts its item into the empty slot.
 				int gold = player.Gold;
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				Assert.Equal(1, hero.Counters["ChestSmall"]);
 				Assert.Equal(gold - 1, player.Gold);
 				Assert.NotNull(hero.Inventory.LastPickedUp);
@@ -288,11 +276,11 @@ namespace Overburdened.Tests.Run
 				PlayerComponent player = dungeon.Player;
 				dungeon.Dungeon.CreatePickup(East(1), Poison(toxic: true, damage: 5));
 
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				Assert.True(player.IsStayingDead);
 				Assert.Equal("Test Poison", player.KilledByPickup);
 				// Dead, the hero no longer moves and the game cannot be paused.
-				Walk(session, Keys.Right);
+				session.Walk(Keys.Right);
 				session.Press(Keys.Escape);
 				Assert.Equal(East(1), player.Creature.Point.Point);
 				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);

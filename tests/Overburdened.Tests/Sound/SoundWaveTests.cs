@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using SoundEffect = Microsoft.Xna.Framework.Audio.SoundEffect;
@@ -18,7 +16,7 @@ namespace Overburdened.Tests.Sound
 	/// </summary>
 	public sealed class SoundWaveTests : IDisposable
 	{
-		private readonly AssetRepository assets = new AssetRepository(DataFolder());
+		private readonly AssetRepository assets = new AssetRepository(GameSession.DataFolder());
 		private readonly AudioCategory master = new AudioCategory();
 		private readonly AudioCategory category = new AudioCategory { ParentVolumeUsage = VolumeUsage.Multiplier };
 
@@ -27,11 +25,6 @@ namespace Overburdened.Tests.Sound
 			GameSession.ResetSound();
 
 			master.SubCategories.Add("Sound", category);
-		}
-
-		private static string DataFolder ([CallerFilePath] string file = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(file), "Data");
 		}
 
 		public void Dispose ()

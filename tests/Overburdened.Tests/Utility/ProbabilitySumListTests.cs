@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Xml;
 using SolvaRel.Utility.Maths;
 using SolvaRel.Utility.Xml;
@@ -10,9 +9,9 @@ namespace Overburdened.Tests.Utility
 {
 	public class ProbabilitySumListTests
 	{
-		private static ProbabilitySumList<string> Read (string name, [CallerFilePath] string file = "")
+		private static ProbabilitySumList<string> Read (string name)
 		{
-			using (XmlReader reader = XmlReaderExtension.CreateIgnoreCommentsAndWhitespace(Path.Combine(Path.GetDirectoryName(file), "Data", name)))
+			using (XmlReader reader = XmlReaderExtension.CreateIgnoreCommentsAndWhitespace(Path.Combine(GameSession.DataFolder(), name)))
 			{
 				return (ProbabilitySumList<string>)XmlSerializerCache.Instance.Get<ProbabilitySumList<string>>().Deserialize(reader);
 			}

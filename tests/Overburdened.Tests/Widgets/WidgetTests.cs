@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -18,13 +16,8 @@ namespace Overburdened.Tests.Widgets
 {
 	public sealed class ListWidgetTests : IDisposable
 	{
-		private readonly AssetRepository assets = new AssetRepository(DataFolder());
+		private readonly AssetRepository assets = new AssetRepository(GameSession.DataFolder());
 		private readonly KeyboardDevice keyboard = new KeyboardDevice();
-
-		private static string DataFolder ([CallerFilePath] string file = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(file), "Data");
-		}
 
 		public void Dispose ()
 		{
