@@ -118,7 +118,7 @@ namespace Overburdened.Screens
       RefreshItemDescription(null, inventoryMenuWidget.FocusedWidget);
 
       //Add root screen component
-      RootWidget = rootWidget;
+      RootDrawable = RootWidget = rootWidget;
     }
 
     /// <summary>

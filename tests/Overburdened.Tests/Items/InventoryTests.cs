@@ -51,9 +51,11 @@ namespace Overburdened.Tests.Items
 
 				session.Press(Keys.I, 10);
 				InventoryMenuScreen menu = Assert.IsType<InventoryMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.Same(menu.RootWidget, menu.RootDrawable);
 				var slots = ((CompositeWidget)menu.RootWidget).Find("InventoryMenuWidget") as InventoryMenuWidget;
 				ItemWidget focused = slots.FocusedWidget.Find(ItemWidget.DefaultName) as ItemWidget;
 				Assert.Same(axe, focused.ItemDescriptor);
+				Assert.True(((Widget)((CompositeWidget)menu.RootWidget).Find("PageAWidget")).Bounds.Contains(focused.Bounds));
 
 				session.Press(Keys.I, 10);
 				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);

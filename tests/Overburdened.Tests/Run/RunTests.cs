@@ -80,6 +80,9 @@ namespace Overburdened.Tests.Run
 
 				session.Walk(Keys.Right);
 				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
+				// Drawn around its origin, the hero's sprite covers his tile.
+				BorderedSpriteComponent sprite = dungeon.Player.Creature.Sprite;
+				Assert.Equal(PointComponent.PointToTileCorner(East(1)), sprite.Instance.Position.Value - sprite.Sprite.Origin);
 				// Into the corridor wall: the hero bumps it and stays.
 				session.Walk(Keys.Up);
 				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
