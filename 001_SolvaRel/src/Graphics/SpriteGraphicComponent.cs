@@ -57,8 +57,8 @@ namespace SolvaRel.Graphics
 		protected void DrawSpriteInstanceInScreenSpace(Texture2D texture, Sprite sprite, Instance instance, Rectangle destination)
 		{
 			// Screen space drawing stretches to the destination and ignores the instance position
-			// and scale, and the sprite origin, which places world sprites on their tiles.
-			spriteBatch.Draw(texture, destination, sprite.Source, instance.Color, instance.Rotation, Vector2.Zero, instance.Flip.ToSpriteEffects(), instance.Depth);
+			// and scale, but still applies rotation around the sprite origin.
+			spriteBatch.Draw(texture, destination, sprite.Source, instance.Color, instance.Rotation, sprite.Origin, instance.Flip.ToSpriteEffects(), instance.Depth);
 		}
 
 		SpriteBatch spriteBatch;

@@ -77,17 +77,22 @@ namespace Overburdened.Components
 		
 		/// <summary>
 		/// The same two passes as DrawInstance, but both are stretched to the destination rectangle
-		/// with a zero origin, as every screen space sprite is.
+		/// with a zero origin.
 		/// </summary>
 		protected override void DrawInstanceInScreenSpace(GameTime gameTime, Instance instance, Rectangle destination)
 		{
 			Color originalColor = PrepareBorderInstance(instance);
 			
-			DrawSpriteInstanceInScreenSpace(BordersTexture, Sprite, instance, destination);
+			DrawSpriteInScreenSpaceWithoutOrigin(BordersTexture, instance, destination);
 			
 			instance.Color = originalColor;
 			
-			base.DrawInstanceInScreenSpace(gameTime, instance, destination);
+			DrawSpriteInScreenSpaceWithoutOrigin((Asset<Texture2D>)Texture, instance, destination);
+		}
+		
+		private void DrawSpriteInScreenSpaceWithoutOrigin(Asset<Texture2D> texture, Instance instance, Rectangle destination)
+		{
+			SpriteBatch.Draw(texture, destination, Sprite.Source, instance.Color, (float)instance.Rotation, Vector2.Zero, instance.Flip.ToSpriteEffects(), instance.Depth);
 		}
 		
 		/// <summary>
