@@ -90,9 +90,24 @@ namespace SolvaRel.Widgets
 			return result;
 		}
 
+		/// <summary>
+		/// An exited screen drops its widgets, so it releases their assets too; the next entry
+		/// loads them afresh.
+		/// </summary>
+		protected internal override void OnExit()
+		{
+			base.OnExit();
+			DisposeAssets();
+		}
+
 		protected internal override void OnRemoved<TKey>(TKey key, MachineBase machine)
 		{
 			base.OnRemoved(key, machine);
+			DisposeAssets();
+		}
+
+		private void DisposeAssets()
+		{
 			if (assets != null)
 			{
 				assets.Dispose();
@@ -101,7 +116,8 @@ namespace SolvaRel.Widgets
 		}
 
 		/// <summary>
-		/// The screen's own cache of the game's asset repository, created on first use.
+		/// The screen's own cache of the game's asset repository, created on first use and released
+		/// when the screen exits or is removed.
 		/// </summary>
 		public AssetProvider Assets
 		{

@@ -34,6 +34,17 @@ namespace Overburdened.Tests.Items
 			return direction.Key;
 		}
 
+		/// <summary>The open inventory menu draws its slots on page A; gives the focused slot's item widget.</summary>
+		private static ItemWidget FocusedSlotOnPageA (GameSession session)
+		{
+			InventoryMenuScreen menu = Assert.IsType<InventoryMenuScreen>(session.Screen);
+			Assert.Same(menu.RootWidget, menu.RootDrawable);
+			var slots = menu.BookWidget.PageA.Find("InventoryMenuWidget") as InventoryMenuWidget;
+			ItemWidget focused = slots.FocusedWidget.Find(ItemWidget.DefaultName) as ItemWidget;
+			Assert.True(((Widget)menu.BookWidget.PageA).Bounds.Contains(focused.Bounds));
+			return focused;
+		}
+
 		[Fact]
 		public void AnItemPickedUpGoesIntoTheInventoryAddsItsAttributesAndIsFocusedInTheInventoryMenu ()
 		{
@@ -50,12 +61,15 @@ namespace Overburdened.Tests.Items
 				Assert.Equal(attack + axe.Attributes.Attack, hero.GetAttributeValue(AttributeType.Attack));
 
 				session.Press(Keys.I, 10);
-				InventoryMenuScreen menu = Assert.IsType<InventoryMenuScreen>(session.Game.ScreenManager.CurrentValue);
-				Assert.Same(menu.RootWidget, menu.RootDrawable);
-				var slots = ((CompositeWidget)menu.RootWidget).Find("InventoryMenuWidget") as InventoryMenuWidget;
-				ItemWidget focused = slots.FocusedWidget.Find(ItemWidget.DefaultName) as ItemWidget;
-				Assert.Same(axe, focused.ItemDescriptor);
-				Assert.True(((Widget)((CompositeWidget)menu.RootWidget).Find("PageAWidget")).Bounds.Contains(focused.Bounds));
+				Assert.Same(axe, FocusedSlotOnPageA(session).ItemDescriptor);
+
+				// Opened again in the same game, the menu shows the slots anew, the focus back on
+				// the chest slot.
+				session.Press(Keys.I, GameSession.StepFrames);
+				session.Press(Keys.I, 10);
+				Assert.Equal(ItemType.Chest, FocusedSlotOnPageA(session).SlotType);
+				CompositeWidget mainHand = (CompositeWidget)((InventoryMenuScreen)session.Screen).BookWidget.PageA.Find(nameof(ItemType.MainHand));
+				Assert.Same(axe, ((ItemWidget)mainHand.Find(ItemWidget.DefaultName)).ItemDescriptor);
 
 				session.Press(Keys.I, 10);
 				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);

@@ -65,7 +65,7 @@ namespace Overburdened.Tests.Run
 					foreach (string name in names)
 					{
 						DungeonTemplate template = session.Game.AssetRepository.Load<DungeonTemplate>(name).Value;
-						dungeon.Generator.Generate(session.Game.AssetRepository, template, profile);
+						dungeon.Generator.Generate(dungeon.Assets, template, profile);
 						Point hero = level.Player.Creature.Point.Point;
 						Assert.False(level.IsWallTile(hero), name);
 						List<EntityBase> pickups = Entities(level, PickupComponent.EntityName);

@@ -31,7 +31,7 @@ namespace Overburdened.Tests.Run
 			using (AssetRepository data = new AssetRepository(GameSession.DataFolder()))
 			{
 				DungeonProfile profile = new DungeonProfile { DungeonSetAssetName = AssetPaths.Graphics.Dungeon1Xml, LevelType = DungeonType.Diagnostic };
-				dungeon.Generator.Generate(session.Game.AssetRepository, data.Load<DungeonTemplate>("Corridor.tmx").Value, profile);
+				dungeon.Generator.Generate(dungeon.Assets, data.Load<DungeonTemplate>("Corridor.tmx").Value, profile);
 			}
 		}
 
