@@ -71,6 +71,8 @@ namespace Overburdened.Tests
 			// The devices are driven by the test from here on, as during a replay.
 			Game.GameLoopTasks.Remove(Game.InputSystem);
 			Game.InactiveSleepTime = TimeSpan.Zero;
+			// A frame runs one fixed step, however long a busy machine kept it waiting.
+			Game.MaxElapsedTime = Game.TargetElapsedTime;
 		}
 
 		public static string DataFile (string name)
@@ -96,7 +98,8 @@ namespace Overburdened.Tests
 				keys.DefaultDeviceEvents.ButtonEvents.AddRange(held.Select(k => new InputButtonEvent((int)k)));
 				Game.InputSystem.KeyboardDevice.Simulate(keys);
 				// One fixed step a frame: a lagging machine never catches up with a second update
-				// that would read a simulated key twice as pressed.
+				// that would read a simulated key twice as pressed. The frame waits for its step
+				// and may oversleep several; MaxElapsedTime caps what it runs at one.
 				Game.ResetElapsedTime();
 				Game.RunOneFrame();
 			}

@@ -29,10 +29,12 @@ namespace Overburdened.Tests.Progress
 
 		/// <summary>
 		/// Walks up to the buzzard, weakened to fall at one blow without striking back, strikes it
-		/// down and skips the scene of its death.
+		/// down and skips the scene of its death. Its BossCall is taken away too: at the start of
+		/// the fight it calls a rat onto a random free tile, which may stand in the hero's way.
 		/// </summary>
 		private static void SlayTheBuzzard (GameSession session, DungeonPlayScreen dungeon)
 		{
+			dungeon.Buzzard.Creature.Inventory.Clear();
 			dungeon.Buzzard.Creature.Health.Health = 1;
 			dungeon.Buzzard.Creature.Attributes.Attack = 0;
 			dungeon.Buzzard.Creature.Attributes.Speed = 0;
@@ -88,6 +90,7 @@ namespace Overburdened.Tests.Progress
 
 				// From (9, 4) down to the tile at (9, 10).
 				session.Walk(Keys.Down, 6);
+				Assert.Equal(new Point(9, 10), dungeon.Player.Creature.Point.Point);
 				Assert.True(dungeon.IsInCutScene);
 				Assert.True(dungeon.Player.RightChoice);
 
