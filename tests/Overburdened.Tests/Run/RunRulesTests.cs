@@ -117,7 +117,7 @@ namespace Overburdened.Tests.Run
 			using (GameSession session = new GameSession())
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
-				RunTests.BuildCorridor(session, dungeon);
+				RunTests.BuildCorridor(dungeon);
 				PlayerComponent player = dungeon.Player;
 				player.Creature.Attributes.Attack = 10;
 				player.Creature.Attributes.Speed = 10;
@@ -149,7 +149,7 @@ namespace Overburdened.Tests.Run
 			using (GameSession session = new GameSession())
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
-				RunTests.BuildCorridor(session, dungeon);
+				RunTests.BuildCorridor(dungeon);
 				PlayerComponent player = dungeon.Player;
 				dungeon.Dungeon.CreateChest(RunTests.East(1), dungeon.Dungeon.ChestDatabase.IndexingByName["Large"]);
 				player.Gold = 3;
@@ -172,7 +172,7 @@ namespace Overburdened.Tests.Run
 			using (GameSession session = new GameSession())
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
-				RunTests.BuildCorridor(session, dungeon);
+				RunTests.BuildCorridor(dungeon);
 				CreatureComponent hero = dungeon.Player.Creature;
 				PickupDescriptor poison = new PickupDescriptor
 				{

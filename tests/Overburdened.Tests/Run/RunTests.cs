@@ -26,7 +26,7 @@ namespace Overburdened.Tests.Run
 		private static readonly Point Start = new Point(3, 2);
 
 		/// <summary>Rebuilds the current level from the corridor template.</summary>
-		internal static void BuildCorridor (GameSession session, DungeonPlayScreen dungeon)
+		internal static void BuildCorridor (DungeonPlayScreen dungeon)
 		{
 			using (AssetRepository data = new AssetRepository(GameSession.DataFolder()))
 			{
@@ -76,7 +76,7 @@ namespace Overburdened.Tests.Run
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
 				Assert.Equal(0, dungeon.Dungeon.Level);
-				BuildCorridor(session, dungeon);
+				BuildCorridor(dungeon);
 
 				session.Walk(Keys.Right);
 				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
@@ -99,7 +99,7 @@ namespace Overburdened.Tests.Run
 				Assert.NotEqual(hero, dungeon.Dungeon.Stairs.Point.Point);
 				Assert.Contains(dungeon.Dungeon.Monsters, monster => monster.Descriptor != null);
 
-				BuildCorridor(session, dungeon);
+				BuildCorridor(dungeon);
 				session.Walk(Keys.Down, 2);
 				// The shop follows with the short fade; its keeper greets the hero.
 				session.Frames(LevelFrames);
@@ -129,7 +129,7 @@ namespace Overburdened.Tests.Run
 					Assert.Equal(new[] { 1, 0, 2, 1, 0 }, new[] { attributes.Attack, attributes.Defense, attributes.Vitality, attributes.Speed, attributes.Luck });
 					Assert.Equal(2, dungeon.Player.Creature.Health.Health);
 
-					BuildCorridor(session, dungeon);
+					BuildCorridor(dungeon);
 					session.Walk(Keys.Right, 2);
 					Assert.Equal(East(2), dungeon.Player.Creature.Point.Point);
 				}
@@ -146,7 +146,7 @@ namespace Overburdened.Tests.Run
 			using (GameSession session = new GameSession())
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
-				BuildCorridor(session, dungeon);
+				BuildCorridor(dungeon);
 				PlayerComponent player = dungeon.Player;
 				MonsterComponent rat = dungeon.Dungeon.CreateMonster(East(1), dungeon.Dungeon.MonsterDatabase.IndexingByName["Rat"]);
 				rat.Creature.Inventory.Clear();
@@ -182,7 +182,7 @@ namespace Overburdened.Tests.Run
 			using (GameSession session = new GameSession())
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
-				BuildCorridor(session, dungeon);
+				BuildCorridor(dungeon);
 				PlayerComponent player = dungeon.Player;
 				CreatureComponent hero = player.Creature;
 				DungeonComponent level = dungeon.Dungeon;
@@ -275,7 +275,7 @@ namespace Overburdened.Tests.Run
 			using (GameSession session = new GameSession())
 			{
 				DungeonPlayScreen dungeon = session.EnterTheDungeon();
-				BuildCorridor(session, dungeon);
+				BuildCorridor(dungeon);
 				PlayerComponent player = dungeon.Player;
 				dungeon.Dungeon.CreatePickup(East(1), Poison(toxic: true, damage: 5));
 
