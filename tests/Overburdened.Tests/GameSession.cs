@@ -138,7 +138,7 @@ namespace Overburdened.Tests
 		public InnPlayScreen EnterTheInn ()
 		{
 			Press(Keys.Space, 80);
-			return Assert.IsType<InnPlayScreen>(Game.ScreenManager.CurrentValue);
+			return Assert.IsType<InnPlayScreen>(Screen);
 		}
 
 		/// <summary>Skips the title and opens the main menu with the back control.</summary>
@@ -160,7 +160,7 @@ namespace Overburdened.Tests
 			if (nightmare)
 				Press(Keys.Down);
 			Press(Keys.Enter, EntryFrames);
-			return Assert.IsType<DungeonPlayScreen>(Game.ScreenManager.CurrentValue);
+			return Assert.IsType<DungeonPlayScreen>(Screen);
 		}
 
 		/// <summary>Fires the event of a common unlock until it is unlocked, as finished runs do.</summary>

@@ -27,7 +27,7 @@ namespace Overburdened.Tests.Diagnostics
 
 		private static Point Hero (GameSession session)
 		{
-			return ((GamePlayScreen)session.Game.ScreenManager.CurrentValue).Player.Movement.Point;
+			return ((GamePlayScreen)session.Screen).Player.Movement.Point;
 		}
 
 		[Fact]
@@ -60,7 +60,7 @@ namespace Overburdened.Tests.Diagnostics
 					for (int i = 0; i < 400 && !session.Game.ReplaySystem.IsFinished; i++)
 						session.Game.RunOneFrame();
 
-					Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
+					Assert.IsType<DungeonPlayScreen>(session.Screen);
 					Assert.Equal(played, Hero(session));
 				}
 			}
@@ -116,7 +116,7 @@ namespace Overburdened.Tests.Diagnostics
 				session.Game.ScreenManager.PushStateValue("DiagnosticPlay");
 				session.Frames(120);
 
-				Assert.IsType<DiagnosticPlayScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<DiagnosticPlayScreen>(session.Screen);
 				// DiagnosticDungeon.tmx starts at (1, 3), placed inside the dungeon's border.
 				Assert.Equal(new Point(3, 4), Hero(session));
 				session.Press(Keys.Right, GameSession.StepFrames);

@@ -14,7 +14,7 @@ namespace Overburdened.Tests.Inn
 		{
 			using (GameSession session = new GameSession())
 			{
-				Assert.IsType<TitleMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<TitleMenuScreen>(session.Screen);
 
 				InnPlayScreen inn = session.EnterTheInn();
 
@@ -32,11 +32,11 @@ namespace Overburdened.Tests.Inn
 				session.EnterTheInn();
 
 				session.Walk(Keys.Up, 3);
-				Assert.IsType<StartMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<StartMenuScreen>(session.Screen);
 
 				session.Press(Keys.Enter);
 
-				DungeonPlayScreen dungeon = Assert.IsType<DungeonPlayScreen>(session.Game.ScreenManager.CurrentValue);
+				DungeonPlayScreen dungeon = Assert.IsType<DungeonPlayScreen>(session.Screen);
 				Assert.Same(DungeonMode.Normal, dungeon.Mode);
 				Assert.False(dungeon.Mode.IsTreasury);
 			}

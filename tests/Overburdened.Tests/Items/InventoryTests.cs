@@ -72,7 +72,7 @@ namespace Overburdened.Tests.Items
 				Assert.Same(axe, ((ItemWidget)mainHand.Find(ItemWidget.DefaultName)).ItemDescriptor);
 
 				session.Press(Keys.I, 10);
-				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(dungeon, session.Screen);
 			}
 		}
 	}

@@ -31,14 +31,14 @@ namespace Overburdened.Tests.Menus
 		{
 			session.OpenMainMenu();
 			session.Choose(Keys.Down, 1);
-			Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+			Assert.IsType<OptionsMenuScreen>(session.Screen);
 			session.Choose(Keys.Up, rowsAboveBack);
 		}
 
 		/// <summary>The texts the current screen shows.</summary>
 		private static List<string> Texts (GameSession session)
 		{
-			return MenuTests.Texts(session.Game.ScreenManager.CurrentValue.RootWidget);
+			return MenuTests.Texts(session.Screen.RootWidget);
 		}
 
 		/// <summary>The value Settings.xml holds under the given elements.</summary>
@@ -68,7 +68,7 @@ namespace Overburdened.Tests.Menus
 					session.Walk(Keys.Up, 7);
 					session.Walk(Keys.Left);
 					session.Walk(Keys.Up);
-					Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+					Assert.IsType<OptionsMenuScreen>(session.Screen);
 
 					// The language row; its entries are the system's, then the folders in the order the
 					// file system gives them.
@@ -165,7 +165,7 @@ namespace Overburdened.Tests.Menus
 				try
 				{
 					OpenOptionsRow(session, 3);
-					Assert.IsType<GraphicsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+					Assert.IsType<GraphicsMenuScreen>(session.Screen);
 					// Rows: screen mode, scale mode, window size, screen shake, back. The first start
 					// is borderless full screen on the 1280x720 display, letterboxed.
 					Vector2 letterbox = session.Game.OffScreenTargetSprite.Instance.Scale.Value;
@@ -239,7 +239,7 @@ namespace Overburdened.Tests.Menus
 				using (GameSession session = new GameSession())
 				{
 					OpenOptionsRow(session, 2);
-					Assert.IsType<AudioMenuScreen>(session.Game.ScreenManager.CurrentValue);
+					Assert.IsType<AudioMenuScreen>(session.Screen);
 
 					// Rows: master, sound, ambiance, music, back. Music starts full, master at 5.
 					session.Press(Keys.Up);
@@ -286,7 +286,7 @@ namespace Overburdened.Tests.Menus
 		private static void OpenControls (GameSession session)
 		{
 			OpenOptionsRow(session, 4);
-			Assert.IsType<ControlsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+			Assert.IsType<ControlsMenuScreen>(session.Screen);
 		}
 
 		[Fact]
@@ -304,7 +304,7 @@ namespace Overburdened.Tests.Menus
 					session.Press(Keys.Enter);
 					PressButton(session, Buttons.X, 2);
 					Press(session, Keys.Escape, 3);
-					InnPlayScreen inn = Assert.IsType<InnPlayScreen>(session.Game.ScreenManager.CurrentValue);
+					InnPlayScreen inn = Assert.IsType<InnPlayScreen>(session.Screen);
 
 					string file = File.ReadAllText(GameSession.DataFile(InputControllerComponent.CustomControlsFileName));
 					Assert.Contains("\"W\"", file);

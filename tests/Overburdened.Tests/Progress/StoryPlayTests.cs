@@ -10,9 +10,9 @@ namespace Overburdened.Tests.Progress
 		/// <summary>The scene shows the buzzard at (9, 5) on the scene map, with no hero in it.</summary>
 		private static StoryPlayScreen AssertTheScenePlays (GameSession session)
 		{
-			StoryPlayScreen story = Assert.IsType<StoryPlayScreen>(session.Game.ScreenManager.CurrentValue);
+			StoryPlayScreen story = Assert.IsType<StoryPlayScreen>(session.Screen);
 			session.Frames(75);
-			Assert.Same(story, session.Game.ScreenManager.CurrentValue);
+			Assert.Same(story, session.Screen);
 			Assert.Equal(new Point(9, 5), story.Buzzard.Creature.Point.Point);
 			Assert.Equal(new Point(-1, -1), story.Player.Movement.Point);
 			return story;
@@ -32,7 +32,7 @@ namespace Overburdened.Tests.Progress
 
 				session.Press(Keys.Escape);
 
-				Assert.Same(inn, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(inn, session.Screen);
 				Point standing = inn.Player.Movement.Point;
 				session.Press(Keys.Right, GameSession.StepFrames);
 				Assert.Equal(standing + new Point(1, 0), inn.Player.Movement.Point);
@@ -46,7 +46,7 @@ namespace Overburdened.Tests.Progress
 			{
 				session.EnterTheInn();
 				session.Press(Keys.Escape);
-				MainMenuScreen menu = Assert.IsType<MainMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				MainMenuScreen menu = Assert.IsType<MainMenuScreen>(session.Screen);
 
 				// Start, Options, Help, Story.
 				for (int i = 0; i < 3; i++)
@@ -56,7 +56,7 @@ namespace Overburdened.Tests.Progress
 
 				session.Press(Keys.Escape);
 
-				Assert.Same(menu, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(menu, session.Screen);
 			}
 		}
 	}

@@ -234,27 +234,27 @@ namespace Overburdened.Tests.Run
 				DungeonComponent firstRun = dungeon.Dungeon;
 
 				session.Press(Keys.Escape);
-				Assert.IsType<PauseMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<PauseMenuScreen>(session.Screen);
 				session.Press(Keys.Enter);
-				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(dungeon, session.Screen);
 
 				session.Press(Keys.Escape);
 				session.Press(Keys.Down);
 				session.Press(Keys.Enter);
-				Assert.IsType<InventoryMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<InventoryMenuScreen>(session.Screen);
 				session.Press(Keys.Escape);
-				Assert.IsType<PauseMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<PauseMenuScreen>(session.Screen);
 				session.Press(Keys.Down);
 				session.Press(Keys.Enter);
-				Assert.IsType<OptionsMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<OptionsMenuScreen>(session.Screen);
 				session.Press(Keys.Escape);
-				Assert.IsType<PauseMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<PauseMenuScreen>(session.Screen);
 
 				// Restart: a new run, through the inn.
 				session.Press(Keys.Down);
 				session.Press(Keys.Down);
 				session.Press(Keys.Enter, GameSession.EntryFrames);
-				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(dungeon, session.Screen);
 				Assert.NotSame(firstRun, dungeon.Dungeon);
 				Assert.Equal(0, dungeon.Dungeon.Level);
 
@@ -262,7 +262,7 @@ namespace Overburdened.Tests.Run
 				for (int i = 0; i < 5; i++)
 					session.Press(Keys.Down);
 				session.Press(Keys.Enter, 80);
-				InnPlayScreen inn = Assert.IsType<InnPlayScreen>(session.Game.ScreenManager.CurrentValue);
+				InnPlayScreen inn = Assert.IsType<InnPlayScreen>(session.Screen);
 				Point start = inn.Player.Movement.Point;
 				session.Press(Keys.Left, GameSession.StepFrames);
 				Assert.Equal(start + new Point(-1, 0), inn.Player.Movement.Point);
@@ -286,15 +286,15 @@ namespace Overburdened.Tests.Run
 				session.Walk(Keys.Right);
 				session.Press(Keys.Escape);
 				Assert.Equal(East(1), player.Creature.Point.Point);
-				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(dungeon, session.Screen);
 
 				session.Frames(60);
 				Assert.NotEqual(0, dungeon.SpeechBubbles.Count);
 				session.Frames(4 * 60);
-				Assert.IsType<DeathMenuScreen>(session.Game.ScreenManager.CurrentValue);
+				Assert.IsType<DeathMenuScreen>(session.Screen);
 
 				session.Press(Keys.Enter, GameSession.EntryFrames);
-				Assert.Same(dungeon, session.Game.ScreenManager.CurrentValue);
+				Assert.Same(dungeon, session.Screen);
 				Assert.NotSame(player, dungeon.Player);
 				Assert.False(dungeon.Player.IsStayingDead);
 				Assert.Equal(3, dungeon.Player.Creature.Health.Health);
