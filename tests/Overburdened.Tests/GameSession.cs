@@ -71,7 +71,9 @@ namespace Overburdened.Tests
 			// The devices are driven by the test from here on, as during a replay.
 			Game.GameLoopTasks.Remove(Game.InputSystem);
 			Game.InactiveSleepTime = TimeSpan.Zero;
-			// A frame runs one fixed step, however long a busy machine kept it waiting.
+			// A frame runs one fixed step, however long a busy machine kept it waiting: a lagging
+			// machine never catches up with a second update that would read a simulated key twice
+			// as pressed.
 			Game.MaxElapsedTime = Game.TargetElapsedTime;
 		}
 
@@ -97,10 +99,6 @@ namespace Overburdened.Tests
 				InputDeviceEvent keys = new InputDeviceEvent();
 				keys.DefaultDeviceEvents.ButtonEvents.AddRange(held.Select(k => new InputButtonEvent((int)k)));
 				Game.InputSystem.KeyboardDevice.Simulate(keys);
-				// One fixed step a frame: a lagging machine never catches up with a second update
-				// that would read a simulated key twice as pressed. The frame waits for its step
-				// and may oversleep several; MaxElapsedTime caps what it runs at one.
-				Game.ResetElapsedTime();
 				Game.RunOneFrame();
 			}
 		}
