@@ -337,6 +337,9 @@ namespace SolvaRel.Assets
             // Shared by both handlers as the index of the next path to try. Nothing loads here;
             // the caller starts the chain with Load().
             var pathIndex = 0;
+            // Set once Value holds loaded or initialized data; counts absorbed load failures.
+            var hasValue = false;
+            var loadFailures = 0;
 
             var persistentData = new PersistentData<T>(EnsurePath(pathFallbackList[pathIndex++]), formatter);
             // Absorbing turns each failure into a call of the handlers below instead of a throw.
@@ -346,22 +349,27 @@ namespace SolvaRel.Assets
                 // Each failed attempt re-enters this handler through the nested Load. Example with
                 // paths A, B, C: A, B and C fail, the index reaches 3, so Value is initialized and
                 // saved to A, leaving the index at 1.
+                loadFailures++;
                 if (pathIndex < pathFallbackList.Count)
                 {
+                    var failuresBefore = loadFailures;
                     TryLoad(persistentData, pathFallbackList[pathIndex++]);
+                    if (loadFailures == failuresBefore)
+                        hasValue = true;
                 }
                 else
                 {
-                    // Reset so the initial save starts at the first path. Any later failed Load
-                    // while the index is at the end also lands here and replaces the in-memory
-                    // Value.
+                    // Reset so the save starts at the first path. A later failed Load after Value
+                    // was loaded or initialized keeps the in-memory Value and saves it.
                     pathIndex = 0;
 
                     // A null initializer leaves default(T).
-                    persistentData.Value = (noPersistedInitializer != null) ?
-                                            noPersistedInitializer() : default(T);
+                    if (!hasValue)
+                        persistentData.Value = (noPersistedInitializer != null) ?
+                                                noPersistedInitializer() : default(T);
+                    hasValue = true;
 
-                    // Saving the initialized value at once leaves a file for the next run; if this
+                    // Saving the value at once leaves a file for the next run; if this
                     // fails, the save handler walks on from the second path.
                     TrySave(persistentData, pathFallbackList[pathIndex++]);
                 }
