@@ -275,8 +275,8 @@ namespace SolvaRel.Diagnostics.Profiling
 		public static void AppendMillisec(StringBuilder text, double millisec, int decimalPlaces = 2, char decimalSign = ',')
 		{
 			// Whole values print with no decimals; otherwise the value is cut, not rounded, to
-			// decimalPlaces. Example: 16.667 with 2 places prints "16,66". The fraction is not
-			// zero-padded, so 1.05 prints "1,5".
+			// decimalPlaces. Example: 16.667 with 2 places prints "16,66". The fraction is
+			// zero-padded, so 1.05 prints "1,05".
 			int millisecInt = (int)millisec;
 			if(millisecInt == millisec)
 			{
@@ -285,10 +285,10 @@ namespace SolvaRel.Diagnostics.Profiling
 			else
 			{
 				int pow10 = (int)Math.Pow(10, decimalPlaces);
-				millisecInt = (int)(millisec * pow10);
+				millisecInt = (int)((decimal)millisec * pow10);
 				text.Append(millisecInt / pow10);
 				text.Append(decimalSign);
-				text.Append(millisecInt % pow10);
+				text.Append((millisecInt % pow10).ToString().PadLeft(decimalPlaces, '0'));
 			}
 		}
 
