@@ -388,7 +388,7 @@ namespace SolvaRel.Diagnostics
                 {
                     // Invariant culture matches WriteXmlValue, so "1.5" reads back the same on
                     // every machine locale.
-                    Value = Convert.ChangeType(attributeValue, type, CultureInfo.InvariantCulture);
+                    Value = type.IsEnum ? Enum.Parse(type, attributeValue) : Convert.ChangeType(attributeValue, type, CultureInfo.InvariantCulture);
                 }
                 catch (Exception ex)
                 {
