@@ -81,6 +81,10 @@ namespace SolvaRel.Graphics
         protected virtual void FollowTarget(GameTime gameTime)
         {
             float totalElapsedSeconds = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            if (totalElapsedSeconds <= 0.0f)
+            {
+                return;
+            }
 
             FollowTargetPosition(totalElapsedSeconds);
             FollowTargetRotation(totalElapsedSeconds);
@@ -121,11 +125,12 @@ namespace SolvaRel.Graphics
             float deltaAbsolute;
             CalculateTurn(normalizedRotation, normalizedTargetRotation, out delta, out deltaAbsolute);
             // A difference above pi means the other way round is shorter, so the turn is
-            // recalculated from the swapped pair. Example: 0.1 to 6.2 gives 6.1, and the swapped
-            // pair gives -6.1.
+            // taken the other way round. Example: 0.1 to 6.2 gives 6.1, which becomes about
+            // -0.18.
             if (deltaAbsolute > MathHelper.Pi)
             {
-                CalculateTurn(normalizedTargetRotation, normalizedRotation, out delta, out deltaAbsolute);
+                delta -= Math.Sign(delta) * MathHelper.TwoPi;
+                deltaAbsolute = MathHelper.TwoPi - deltaAbsolute;
             }
 
             // Snaps to the target once it is within this frame's step, so the camera does not
