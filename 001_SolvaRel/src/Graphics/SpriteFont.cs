@@ -26,6 +26,7 @@ namespace SolvaRel.Graphics
 		[Serializable]
 		public sealed class KerningTable : Dictionary<CharPair, int>
 		{
+			[Serializable]
 			private class CharPairEqualityComparer : IEqualityComparer<CharPair>
 			{
 				public static readonly CharPairEqualityComparer Instance = new CharPairEqualityComparer();
