@@ -57,10 +57,14 @@ namespace SolvaRel.Input
 
                 simulateKeys.Clear();
                 // Unused tail slots are filled with the last real key rather than left as zero;
-                // buttonCount is at least one here because a non-empty event is assumed to carry
-                // button events.
-                simulateBuffer.SetValues(buttonCount, simulateBuffer.Length, simulateBuffer[buttonCount - 1]);
-                Update(new KeyboardState(simulateBuffer));
+                // an event without button events simulates an empty state.
+                if (buttonCount == 0)
+                    Update(new KeyboardState());
+                else
+                {
+                    simulateBuffer.SetValues(buttonCount, simulateBuffer.Length, simulateBuffer[buttonCount - 1]);
+                    Update(new KeyboardState(simulateBuffer));
+                }
                 // Reset so keys from this event are not carried into the next simulated frame.
                 simulateBuffer.SetAllValues((Keys)0);
             }
