@@ -19,6 +19,7 @@ namespace SolvaRel.Sound.Loaders
         protected override object Load<T>(ref Context<T> context)
         {
             SoundEffect soundEffect = null;
+            long startPosition = context.Stream.CanSeek ? context.Stream.Position : 0;
 
             // Load SoundEffect.
             try
@@ -31,11 +32,17 @@ namespace SolvaRel.Sound.Loaders
                 {
                     using (MemoryStream memoryStream = new MemoryStream())
                     {
-                        // Copies from wherever the stream position was left after the failed read.
+                        // Copies from where the stream began, rewinding after the failed read when seekable.
+                        if (context.Stream.CanSeek)
+                            context.Stream.Position = startPosition;
                         context.Stream.CopyTo(memoryStream);
 
                         soundEffect = new SoundEffect(memoryStream.ToArray(), FallbackSampleRate, FallbackChannels);
                     }
+                }
+                else
+                {
+                    throw;
                 }
             }
 
