@@ -51,8 +51,7 @@ namespace SolvaRel.Sound {
 							if (SoundWaveInstance.IsLooped != looped) {
 								// An instance's looping can't be changed once it has been played,
 								// so a new instance is made when the loop setting differs.
-								SoundWaveInstance.Dispose();
-								SoundWaveInstance = SoundWave.CreateInstance();
+								RecreateSoundWaveInstance();
 							} else {
 								SoundEffectInstance.Stop(true);
 							}
@@ -63,9 +62,19 @@ namespace SolvaRel.Sound {
 						}
 						break;
 					case SoundState.Stopped:
+						if (SoundWaveInstance.IsLooped != looped) {
+							RecreateSoundWaveInstance();
+						}
 						StartSoundWaveInstance(looped);
 						break;
 				}
+			}
+
+			private void RecreateSoundWaveInstance() {
+				SoundWaveInstance.Dispose();
+				SoundWaveInstance = SoundWave.CreateInstance();
+				SoundEffectInstance.Volume = CombinedVolume;
+				SoundEffectInstance.Pan = AutoPan;
 			}
 
 			private void StartSoundWaveInstance(bool looped) {
