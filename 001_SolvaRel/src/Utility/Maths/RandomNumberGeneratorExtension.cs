@@ -101,9 +101,9 @@ namespace SolvaRel.Utility.Maths {
 
 		#region Double (as ints devided by Int.MaxValue)
 		public static double NextDouble(this IRandomNumberGenerator generator) {
-			// Math.Abs throws OverflowException if Next returns int.MinValue. Otherwise the result
-			// lies in 0 to 1 inclusive, so 1.0 is possible.
-			return System.Math.Abs(generator.Next()) / (double)int.MaxValue;
+			// int.MinValue is treated like int.MaxValue. The result lies in 0 to 1 inclusive, so
+			// 1.0 is possible.
+			return System.Math.Min(System.Math.Abs((long)generator.Next()), int.MaxValue) / (double)int.MaxValue;
 		}
 
 		public static double NextDoubleBelow(this IRandomNumberGenerator generator, double maxValue) {
@@ -117,8 +117,8 @@ namespace SolvaRel.Utility.Maths {
 
 		#region Float (as ints devided by Int.MaxValue)
 		public static float NextFloat(this IRandomNumberGenerator generator) {
-			// Same range and int.MinValue caveat as NextDouble, computed in float precision.
-			return System.Math.Abs(generator.Next()) / (float)int.MaxValue;
+			// Same range and int.MinValue handling as NextDouble, computed in float precision.
+			return System.Math.Min(System.Math.Abs((long)generator.Next()), int.MaxValue) / (float)int.MaxValue;
 		}
 
 		public static float NextFloatBelow(this IRandomNumberGenerator generator, float maxValue) {
