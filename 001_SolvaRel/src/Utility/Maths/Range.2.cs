@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -350,12 +351,12 @@ namespace SolvaRel.Utility.Maths
             // accepts it back.
             if (IsScalar)
             {
-                writer.WriteElementString("Scalar", Min.ToString());
+                writer.WriteElementString("Scalar", Convert.ToString(Min, CultureInfo.InvariantCulture));
                 return;
             }
 
-            writer.WriteElementString("Min", Min.ToString());
-            writer.WriteElementString("Max", Max.ToString());
+            writer.WriteElementString("Min", Convert.ToString(Min, CultureInfo.InvariantCulture));
+            writer.WriteElementString("Max", Convert.ToString(Max, CultureInfo.InvariantCulture));
         }
 
         #endregion
