@@ -36,6 +36,10 @@ namespace SolvaRel.Utility.Reflection
         /// Snapshot read by Types; only replaced with a larger copy, never mutated.
         /// </summary>
         private static Assembly[] assembliesToScan = null;
+        /// <summary>
+        /// Set while the load handler resolves dependencies.
+        /// </summary>
+        private static bool processingAssemblies = false;
 
         static TypeList()
         {
@@ -51,12 +55,20 @@ namespace SolvaRel.Utility.Reflection
             {
                 // An AssemblyLoad raised while dependencies are being loaded below just queues the
                 // assembly; the outer pass processes it.
-                if (pendingAssemblies.Count == 0) // main task is to resolve existing assembly type registry
+                if (!processingAssemblies) // main task is to resolve existing assembly type registry
                 {
                     int oldCount = loadedAssemblies.Count;
 
-                    TryAddPendingAssembly(args.LoadedAssembly); // update list of loaded assemblies
-                    ProcessPendingAssemblies(); // recursivelly navigate all dependancies
+                    processingAssemblies = true;
+                    try
+                    {
+                        TryAddPendingAssembly(args.LoadedAssembly); // update list of loaded assemblies
+                        ProcessPendingAssemblies(); // recursivelly navigate all dependancies
+                    }
+                    finally
+                    {
+                        processingAssemblies = false;
+                    }
 
                     int count = loadedAssemblies.Count - oldCount;
                     if (count > 0)
