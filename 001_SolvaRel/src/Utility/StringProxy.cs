@@ -171,7 +171,7 @@ namespace SolvaRel.Utility
 
       if (this.valueBuilder != null)
       {
-        return this.valueBuilder.GetHashCode();
+        return this.valueBuilder.ToString().GetHashCode();
       }
 
       if (this.valueAdaptor != null)
