@@ -452,7 +452,7 @@ namespace SolvaRel.World {
 					return string.Join(" ", NeighborSetupIdToDirections(Discard));
 				}
 				set {
-					Discard = DirectionsToNeighborSetupId(Array.ConvertAll(value.Split(null as char[]), Enum<Direction>.ParseName));
+					Discard = DirectionsToNeighborSetupId(Array.ConvertAll(value.Split(null as char[], StringSplitOptions.RemoveEmptyEntries), Enum<Direction>.ParseName));
 				}
 			}
 
