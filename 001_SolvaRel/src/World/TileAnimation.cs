@@ -48,7 +48,7 @@ namespace SolvaRel.World
         }
 
         // Default constructor for serialization.
-        public TileAnimation() : this(NoTileId, TimeSpan.MaxValue, EmptySequence) {}
+        public TileAnimation() : this(NoTileId, TimeSpan.MaxValue, new List<short>(EmptySequence)) {}
 
         /// <summary>
         /// Starts with an interval of TimeSpan.MaxValue; the FrameTime setter in the constructor
