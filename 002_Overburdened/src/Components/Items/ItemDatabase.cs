@@ -59,6 +59,9 @@ namespace Overburdened.Components.Items
         public ItemDatabase(AssetProvider assets, string name)
             : base(assets, name)
         {
+            var sortedPowerLevels = new List<int>(IndexingByLevel.Keys);
+            sortedPowerLevels.Sort();
+            ItemLevels = sortedPowerLevels.AsReadOnly();
         }
 
         /// <summary>
