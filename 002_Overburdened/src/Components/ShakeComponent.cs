@@ -47,7 +47,7 @@ namespace Overburdened.Components
 			timer.Interval = TimeSpan.FromSeconds(seconds);
 			// Each sub-step lasts seconds / frequency; 0.5 seconds at frequency 10 gives
 			// 0.05-second hops. A frequency of zero makes this interval infinite.
-			timerFrequency.Interval = TimeSpan.FromSeconds(seconds / frequency);
+			timerFrequency.Interval = frequency == 0 ? TimeSpan.MaxValue : TimeSpan.FromSeconds(seconds / frequency);
 
 			timer.Restart();
 			timerFrequency.Restart();
