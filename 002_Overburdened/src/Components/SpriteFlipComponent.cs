@@ -87,11 +87,17 @@ namespace Overburdened.Components
 		private void RestartFlipOnDirectionChange(Flip requiredFlip)
 		{
 			// Already facing the right way, so no flip is started; an active flip toward the other
-			// side carries on.
+			// side is cancelled.
 			if (Flip != requiredFlip)
 			{
 				TargetFlip = requiredFlip;
 				timer.Restart();
+			}
+			else if (TargetFlip != requiredFlip)
+			{
+				TargetFlip = requiredFlip;
+				timer.Stop();
+				Scale.Value = Vector2.One;
 			}
 		}
 
