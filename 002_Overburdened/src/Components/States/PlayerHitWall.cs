@@ -94,10 +94,10 @@ namespace Overburdened.Components.States
 
 			if (timer.IsStarted)
 			{
-				// targetPosition already holds the 30% offset, yet the difference is scaled by 30%
-				// again. From 0 to a 10-unit target point 3 away, the sprite moves to 0.9 and then
-				// snaps to 3 when the phase ends.
-				var diff = (target - current) * HitMovementCap;
+				// targetPosition already holds the 30% offset, so the difference is used as is.
+				// From 0 to a 10-unit target point 3 away, the sprite moves smoothly to 3 by the
+				// time the phase ends.
+				var diff = target - current;
 				Player.Movement.Position.Value = current + (diff * ease(timer.Completion, 0, 1));
 			}
 		}
