@@ -66,7 +66,7 @@ namespace Overburdened.Widgets
             {
                 AutoRefreshLayout = false,
                 Alignment         = Alignment.TopLeft,
-                MeasureTypes      = new MeasureTypes(MeasureType.WrapContent, MeasureType.Absolute),
+                MeasureTypes      = new MeasureTypes(MeasureType.Absolute, MeasureType.WrapContent),
                 AbsoluteSize      = new Size(116, 0),
                 Graphic           = centerSprite,
             });
