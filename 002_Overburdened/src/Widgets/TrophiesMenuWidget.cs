@@ -194,6 +194,11 @@ namespace Overburdened.Widgets
 		{
 			FocusedCoordinate = Point.Zero;
 			TrophyWidget trophyWidget = gridLayout[FocusedCoordinate];
+			if (FirstVisibleRowIndex != 0)
+			{
+				FirstVisibleRowIndex = 0;
+				PrepareVisibleTrophyWidgets( trophyWidget );
+			}
 			SetWidgetFocused( trophyWidget );
 		}
 
@@ -203,6 +208,11 @@ namespace Overburdened.Widgets
 			// the last row.
 			FocusedCoordinate = lastCoordinate;
 			TrophyWidget trophyWidget = gridLayout[FocusedCoordinate];
+			if (lastCoordinate.Y >= (FirstVisibleRowIndex + VisibleGridHeight))
+			{
+				FirstVisibleRowIndex = (lastCoordinate.Y - VisibleGridHeight) + 1;
+				PrepareVisibleTrophyWidgets( trophyWidget );
+			}
 			SetWidgetFocused( trophyWidget );
 		}
 
