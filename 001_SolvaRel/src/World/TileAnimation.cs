@@ -219,9 +219,8 @@ namespace SolvaRel.World
         {
             // The numbers are joined by single spaces, for example "34 5424 990".
             get { return String.Join(" ", sequence); }
-            // The string is split on single spaces only, so a double or trailing space yields an
-            // empty item and short.Parse throws.
-            set { Sequence = new List<short>(Array.ConvertAll((value).Split(' '),  short.Parse)); }
+            // Any run of whitespace separates two items, so a double or trailing space is skipped.
+            set { Sequence = new List<short>(Array.ConvertAll((value).Split(null as char[], StringSplitOptions.RemoveEmptyEntries),  short.Parse)); }
         }
     }
 }
