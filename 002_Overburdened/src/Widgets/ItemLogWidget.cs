@@ -263,6 +263,12 @@ namespace Overburdened.Widgets
             FocusedCoordinate = Point.Zero;
 
             var targetFocusedWidget = gridLayout[FocusedCoordinate];
+            if (FirstVisibleRowIndex != 0)
+            {
+                FirstVisibleRowIndex = 0;
+
+                PrepareVisibleItemSlotWidgets(targetFocusedWidget);
+            }
             SetWidgetFocused(targetFocusedWidget);
         }
 
@@ -271,6 +277,12 @@ namespace Overburdened.Widgets
             FocusedCoordinate = lastCoordinate;
 
             var targetFocusedWidget = gridLayout[FocusedCoordinate];
+            if (lastCoordinate.Y >= (FirstVisibleRowIndex + VisibleGridHeight))
+            {
+                FirstVisibleRowIndex = (lastCoordinate.Y - VisibleGridHeight) + 1;
+
+                PrepareVisibleItemSlotWidgets(targetFocusedWidget);
+            }
             SetWidgetFocused(targetFocusedWidget);
         }
 

@@ -253,14 +253,24 @@ namespace Overburdened.Widgets
 		{
 			FocusedCoordinate = Point.Zero;
 			ItemWidget targetFocusedWidget = gridLayout[FocusedCoordinate];
+			if (FirstVisibleRowIndex != 0)
+			{
+				FirstVisibleRowIndex = 0;
+				PrepareVisibleItemSlotWidgets(targetFocusedWidget);
+			}
 			SetWidgetFocused(targetFocusedWidget);
 		}
 
 		protected override void SetLastWidgetFocused()
 		{
-			// Entering from below focuses the random slot. The visible rows are not scrolled here.
+			// Entering from below focuses the random slot, scrolling its row into view.
 			FocusedCoordinate = lastCoordinate;
 			ItemWidget targetFocusedWidget = gridLayout[FocusedCoordinate];
+			if (lastCoordinate.Y >= FirstVisibleRowIndex + VisibleGridHeight)
+			{
+				FirstVisibleRowIndex = lastCoordinate.Y - VisibleGridHeight + 1;
+				PrepareVisibleItemSlotWidgets(targetFocusedWidget);
+			}
 			SetWidgetFocused(targetFocusedWidget);
 		}
 
