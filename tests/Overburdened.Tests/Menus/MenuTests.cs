@@ -30,7 +30,7 @@ namespace Overburdened.Tests.Menus
 		}
 
 		/// <summary>The widgets of a kind under a widget, in drawing order.</summary>
-		private static List<T> Find<T> (Widget root)
+		internal static List<T> Find<T> (Widget root)
 		{
 			List<T> found = new List<T>();
 			root.Traverse((component, argument, depth) =>

@@ -5,9 +5,13 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Components;
+using Overburdened.Components.States;
 using Overburdened.Screens;
+using Overburdened.Tests.Menus;
+using Overburdened.Widgets;
 using SolvaRel.Assets;
 using SolvaRel.Utility.Maths;
+using SolvaRel.Widgets;
 using Xunit;
 
 namespace Overburdened.Tests.Run
@@ -86,9 +90,24 @@ namespace Overburdened.Tests.Run
 				// Into the corridor wall: the hero bumps it and stays.
 				session.Walk(Keys.Up);
 				Assert.Equal(East(1), dungeon.Player.Creature.Point.Point);
+				// Held against the wall, he bumps it: his sprite slides 30% of a tile toward it and
+				// back, a little each frame.
+				List<float> tops = new List<float>();
+				for (int i = 0; i < 24; i++)
+				{
+					session.Frames(1, Keys.Up);
+					tops.Add(sprite.Instance.Position.Value.Y);
+				}
+				float reach = PlayerHitWall.HitMovementCap * DungeonComponent.TileSize;
+				Assert.Equal(reach, tops.Max() - tops.Min(), 3);
+				Assert.All(tops.Zip(tops.Skip(1)), step => Assert.InRange(step.First - step.Second, -reach / 2, reach / 2));
+				session.Frames(GameSession.StepFrames);
 
 				session.Walk(Keys.Left);
 				session.Walk(Keys.Down, 2);
+				// The next level's name shows on a scroll whose middle is as tall as its ends.
+				ListWidget scroll = MenuTests.Find<ListWidget>(MenuTests.Find<LevelNotificationWidget>(dungeon.RootWidget).Single())[0];
+				Assert.Single(MenuTests.Find<Widget>(scroll).Select(piece => piece.Bounds.Height).Distinct());
 				session.Frames(LevelFrames);
 
 				// The next level of DungeonProfiles.csv is built from a template of Dungeons/.
