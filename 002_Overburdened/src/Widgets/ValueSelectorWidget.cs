@@ -41,8 +41,8 @@ namespace Overburdened.Widgets
 
 		protected override bool OnSelect()
 		{
-			// Select always advances by one, wrapping past the end even when cyclic selection is
-			// off.
+			// Select advances by one; past the last value it wraps only when cyclic selection is
+			// on, otherwise the failure effect plays.
 			SetSelected( SelectedIndex + 1, NullTriggerable.Instance );
 
 			return base.OnSelect();
