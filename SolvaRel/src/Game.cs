@@ -54,7 +54,7 @@ namespace SolvaRel
 			ReplaySystem = new ReplaySystem(InputSystem);
 
             // Setup persistent data
-            RecordingData = new PersistentData<EventStrip>(DefaultReplayFile, new BinaryFormatter(), RecordSystem.RootEvent);
+            RecordingData = new PersistentData<EventStrip>(DefaultReplayFile, new BinaryFormatter { Binder = new KnownTypesSerializationBinder(typeof(Game).Assembly) }, RecordSystem.RootEvent);
 
 			// Setup root components
 			RootUpdateable = ScreenManager;

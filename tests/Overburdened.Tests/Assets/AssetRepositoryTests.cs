@@ -1,6 +1,12 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using Overburdened.Tests.Diagnostics;
 using SolvaRel.Assets;
 using SolvaRel.Assets.Loaders;
+using SolvaRel.Diagnostics;
+using SolvaRel.Diagnostics.Events;
 using SolvaRel.Utility.Maths;
 using Xunit;
 
@@ -34,6 +40,22 @@ namespace Overburdened.Tests.Assets
 
 			Assert.Equal(2, pickups.Value.Count);
 			Assert.Equal("Large Health Potion", pickups.Value["Gold"].Value[0].Item);
+		}
+
+		[Fact]
+		public void BinaryFileBuildsTheEngineTypeItHoldsAndRefusesAnother ()
+		{
+			foreach (var (name, value) in new (string, object)[] { ("Strip.bin", new EventStrip()), ("Note.bin", new DiagnosticsTests.NoteEvent()) })
+				using (FileStream stream = File.Create(GameSession.DataFile(name)))
+					new BinaryFormatter().Serialize(stream, value);
+
+			using (AssetRepository output = new AssetRepository(AppContext.BaseDirectory))
+			{
+				Assert.IsType<EventStrip>(output.Load<DiagnosticEvent>("Strip.bin").Value);
+				// An event from outside the engine is not built, though it is a DiagnosticEvent.
+				AssetLoadException refused = Assert.Throws<AssetLoadException>(() => output.Load<DiagnosticEvent>("Note.bin"));
+				Assert.IsType<SerializationException>(refused.InnerException);
+			}
 		}
 	}
 }

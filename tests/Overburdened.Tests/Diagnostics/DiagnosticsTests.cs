@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Overburdened.Screens;
 using SolvaRel.Diagnostics;
+using SolvaRel.Diagnostics.Events;
 using Xunit;
 
 namespace Overburdened.Tests.Diagnostics
@@ -22,6 +25,16 @@ namespace Overburdened.Tests.Diagnostics
 
 			public override void ToggleFullscreen ()
 			{
+			}
+		}
+
+		/// <summary>An event of a type from outside the engine.</summary>
+		[Serializable]
+		internal sealed class NoteEvent : DiagnosticEvent
+		{
+			public override bool Replay (IReplaySystem replaySystem, int startFrame, int currentFrame)
+			{
+				return false;
 			}
 		}
 
@@ -48,6 +61,14 @@ namespace Overburdened.Tests.Diagnostics
 				foreach (string file in files)
 					session.Game.SaveRecording(file);
 				session.Game.StopRecording();
+
+				// A binary replay holding an event of a type from outside the engine is refused, not built.
+				EventStrip strip = new EventStrip();
+				strip.EventsToPlay.Add(new RelativeEvent(0, new NoteEvent()));
+				string foreign = GameSession.DataFile("Foreign.bin");
+				using (FileStream stream = File.Create(foreign))
+					new BinaryFormatter().Serialize(stream, strip);
+				Assert.Throws<SerializationException>(() => session.Game.LoadReplay(foreign));
 			}
 
 			foreach (string file in files)
